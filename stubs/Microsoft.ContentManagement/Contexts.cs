@@ -1,0 +1,81 @@
+// Stand-in for Microsoft Content Management Server 2002: the contexts through which the code
+// reaches the repository (see Repository.cs).
+using System;
+using System.Xml;
+
+namespace Microsoft.ContentManagement.Publishing
+{
+	public class Searches
+	{
+		internal Searches()
+		{
+		}
+
+		/// <summary>The item with that GUID (braced or not, any case), or null.</summary>
+		public HierarchyItem GetByGuid(string guid)
+		{
+			return Repository.Wrap(Repository.FindByGuid(guid));
+		}
+
+		/// <summary>The item at an MCMS path such as /Channels/news/item1, or null.</summary>
+		public HierarchyItem GetByPath(string path)
+		{
+			return Repository.Wrap(Repository.FindByPath(path));
+		}
+	}
+
+	public abstract class CmsContext : IDisposable
+	{
+		private readonly Searches searches = new Searches();
+		internal PublishingMode mode = PublishingMode.Published;
+
+		public Searches Searches
+		{
+			get { return searches; }
+		}
+
+		public Channel RootChannel
+		{
+			get { return (Channel)searches.GetByPath("/Channels"); }
+		}
+
+		public PublishingMode Mode
+		{
+			get { return mode; }
+		}
+
+		/// <summary>Writes every change back to the repository file.</summary>
+		public void CommitAll()
+		{
+			Repository.Save();
+		}
+
+		public void Dispose()
+		{
+		}
+	}
+
+	/// <summary>The context of a program outside a web request.</summary>
+	public class CmsApplicationContext : CmsContext
+	{
+		public void AuthenticateAsCurrentUser()
+		{
+			XmlDocument loaded = Repository.Document;
+		}
+
+		/// <summary>Succeeds only for a user listed in the repository with that password.</summary>
+		public void AuthenticateAsUser(string logon, string password, PublishingMode publishingMode)
+		{
+			XmlElement user = Repository.FindUser(logon);
+			if (user == null)
+			{
+				throw new CmsAccessDeniedException("Access denied", new Exception("The user " + logon + " is not known to the server."));
+			}
+			if (user.GetAttribute("password") != password)
+			{
+				throw new CmsAccessDeniedException("Access denied", new Exception("The password given for " + logon + " is wrong."));
+			}
+			mode = publishingMode;
+		}
+	}
+}

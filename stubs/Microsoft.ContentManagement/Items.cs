@@ -1,0 +1,318 @@
+// Stand-in for Microsoft Content Management Server 2002: the repository's items, each a view
+// of one element of the repository file (see Repository.cs).
+using System;
+using System.Collections;
+using System.Xml;
+
+namespace Microsoft.ContentManagement.Publishing
+{
+	public enum PublishingMode
+	{
+		Published,
+		Unpublished,
+		Update
+	}
+
+	public enum PostingState
+	{
+		New,
+		Saved,
+		WaitingForEditorApproval,
+		WaitingForModeratorApproval,
+		Approved,
+		Published,
+		Expired
+	}
+
+	public class CmsAccessDeniedException : Exception
+	{
+		public CmsAccessDeniedException(string message, Exception inner) : base(message, inner)
+		{
+		}
+	}
+
+	public abstract class HierarchyItem
+	{
+		internal readonly XmlElement Element;
+
+		internal HierarchyItem(XmlElement element)
+		{
+			Element = element;
+		}
+
+		public string Guid
+		{
+			get { return Repository.FormatGuid(Element.GetAttribute("guid")); }
+		}
+
+		public string Name
+		{
+			get { return Element.GetAttribute("name"); }
+			set { Element.SetAttribute("name", value); }
+		}
+
+		public string DisplayName
+		{
+			get { return Element.HasAttribute("displayName") ? Element.GetAttribute("displayName") : Name; }
+			set { Element.SetAttribute("displayName", value); }
+		}
+
+		public string Description
+		{
+			get { return Element.GetAttribute("description"); }
+			set { Element.SetAttribute("description", value); }
+		}
+
+		public string Path
+		{
+			get
+			{
+				HierarchyItem parent = Parent;
+				return (parent == null ? "" : parent.Path) + "/" + Name;
+			}
+		}
+
+		public HierarchyItem Parent
+		{
+			get { return Repository.Wrap(Element.ParentNode as XmlElement); }
+		}
+
+		internal ArrayList Children(string kind)
+		{
+			ArrayList list = new ArrayList();
+			foreach (XmlNode child in Element.ChildNodes)
+			{
+				if (child.LocalName == kind)
+				{
+					list.Add(Repository.Wrap((XmlElement)child));
+				}
+			}
+			return list;
+		}
+	}
+
+	public abstract class ChannelItem : HierarchyItem
+	{
+		internal ChannelItem(XmlElement element) : base(element)
+		{
+		}
+
+		public abstract string Url
+		{
+			get;
+		}
+	}
+
+	public class Channel : ChannelItem
+	{
+		internal Channel(XmlElement element) : base(element)
+		{
+		}
+
+		public ChannelCollection Channels
+		{
+			get { return new ChannelCollection(Children("channel")); }
+		}
+
+		public PostingCollection Postings
+		{
+			get { return new PostingCollection(Children("posting")); }
+		}
+
+		public bool IsHiddenModePublished
+		{
+			get { return Element.GetAttribute("hidden") == "true"; }
+			set { Element.SetAttribute("hidden", value ? "true" : "false"); }
+		}
+
+		public CustomPropertyCollection CustomProperties
+		{
+			get { return new CustomPropertyCollection(Element); }
+		}
+
+		/// <summary>The channel's default posting's URL, else its path as a folder.</summary>
+		public override string Url
+		{
+			get
+			{
+				PostingCollection postings = Postings;
+				if (postings.Count > 0)
+				{
+					return postings[0].Url;
+				}
+				string path = Path;
+				int second = path.IndexOf('/', 1);
+				return (second < 0 ? "" : path.Substring(second)) + "/";
+			}
+		}
+
+		public Channel CreateChannel()
+		{
+			return (Channel)Repository.Wrap(Repository.CreateItem(Element, "channel", "New Channel"));
+		}
+	}
+
+	public class Posting : ChannelItem
+	{
+		internal Posting(XmlElement element) : base(element)
+		{
+		}
+
+		public Template Template
+		{
+			get { return (Template)Repository.Wrap(Repository.FindByGuid(Element.GetAttribute("template"))); }
+		}
+
+		public PostingState State
+		{
+			get
+			{
+				string state = Element.GetAttribute("state");
+				return state.Length == 0 ? PostingState.Published : (PostingState)Enum.Parse(typeof(PostingState), state);
+			}
+		}
+
+		public int SortOrdinal
+		{
+			get
+			{
+				string ordinal = Element.GetAttribute("sortOrdinal");
+				return ordinal.Length == 0 ? 0 : int.Parse(ordinal);
+			}
+		}
+
+		/// <summary>The template's page with the posting's GUID.</summary>
+		public override string Url
+		{
+			get
+			{
+				Template template = Template;
+				return (template == null ? "/" : template.SourceFile) + "?NRNODEGUID=" + System.Web.HttpUtility.UrlEncode(Guid);
+			}
+		}
+	}
+
+	public class TemplateGallery : HierarchyItem
+	{
+		internal TemplateGallery(XmlElement element) : base(element)
+		{
+		}
+	}
+
+	public class Template : HierarchyItem
+	{
+		internal Template(XmlElement element) : base(element)
+		{
+		}
+
+		public string SourceFile
+		{
+			get { return Element.GetAttribute("sourceFile"); }
+		}
+	}
+
+	public class ResourceGallery : HierarchyItem
+	{
+		internal ResourceGallery(XmlElement element) : base(element)
+		{
+		}
+	}
+
+	public class Resource : HierarchyItem
+	{
+		internal Resource(XmlElement element) : base(element)
+		{
+		}
+
+		public string Url
+		{
+			get { return Element.GetAttribute("url"); }
+		}
+	}
+
+	public class CustomProperty
+	{
+		private readonly XmlElement element;
+
+		internal CustomProperty(XmlElement element)
+		{
+			this.element = element;
+		}
+
+		public string Name
+		{
+			get { return element.GetAttribute("name"); }
+		}
+
+		public string Value
+		{
+			get { return element.GetAttribute("value"); }
+			set { element.SetAttribute("value", value); }
+		}
+	}
+
+	public class CustomPropertyCollection : IEnumerable
+	{
+		private readonly ArrayList list = new ArrayList();
+
+		internal CustomPropertyCollection(XmlElement owner)
+		{
+			foreach (XmlNode child in owner.ChildNodes)
+			{
+				if (child.LocalName == "customProperty")
+				{
+					list.Add(new CustomProperty((XmlElement)child));
+				}
+			}
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			return list.GetEnumerator();
+		}
+	}
+
+	public class ChannelItemCollection : IEnumerable
+	{
+		internal readonly ArrayList List;
+
+		internal ChannelItemCollection(ArrayList list)
+		{
+			List = list;
+		}
+
+		public int Count
+		{
+			get { return List.Count; }
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			return List.GetEnumerator();
+		}
+	}
+
+	public class ChannelCollection : ChannelItemCollection
+	{
+		internal ChannelCollection(ArrayList list) : base(list)
+		{
+		}
+
+		public Channel this[int index]
+		{
+			get { return (Channel)List[index]; }
+		}
+	}
+
+	public class PostingCollection : ChannelItemCollection
+	{
+		internal PostingCollection(ArrayList list) : base(list)
+		{
+		}
+
+		public Posting this[int index]
+		{
+			get { return (Posting)List[index]; }
+		}
+	}
+}
