@@ -79,3 +79,58 @@ namespace Microsoft.ContentManagement.Publishing
 		}
 	}
 }
+
+namespace Microsoft.ContentManagement.Publishing
+{
+	/// <summary>
+	/// The context of a web request: NRNODEGUID names the current posting (its parent is the
+	/// current channel) or channel, NRMODE the publishing mode.
+	/// </summary>
+	public class CmsHttpContext : CmsContext
+	{
+		private Channel channel;
+		private Posting posting;
+
+		public static CmsHttpContext Current
+		{
+			get
+			{
+				System.Web.HttpContext http = System.Web.HttpContext.Current;
+				if (http == null)
+				{
+					return null;
+				}
+				CmsHttpContext context = (CmsHttpContext)http.Items[typeof(CmsHttpContext)];
+				if (context == null)
+				{
+					context = new CmsHttpContext(http.Request.QueryString);
+					http.Items[typeof(CmsHttpContext)] = context;
+				}
+				return context;
+			}
+		}
+
+		private CmsHttpContext(System.Collections.Specialized.NameValueCollection query)
+		{
+			string nodeMode = query["NRMODE"];
+			if (nodeMode != null && nodeMode.Length > 0)
+			{
+				mode = (PublishingMode)Enum.Parse(typeof(PublishingMode), nodeMode, true);
+			}
+			string node = query["NRNODEGUID"];
+			HierarchyItem item = node == null ? null : Searches.GetByGuid(node);
+			posting = item as Posting;
+			channel = posting != null ? (Channel)posting.Parent : item as Channel;
+		}
+
+		public Channel Channel
+		{
+			get { return channel; }
+		}
+
+		public Posting Posting
+		{
+			get { return posting; }
+		}
+	}
+}

@@ -101,6 +101,15 @@ namespace Microsoft.ContentManagement.Publishing
 		{
 			get;
 		}
+
+		public DateTime StartDate
+		{
+			get
+			{
+				string date = Element.GetAttribute("startDate");
+				return date.Length == 0 ? DateTime.MinValue : XmlConvert.ToDateTime(date, XmlDateTimeSerializationMode.Local);
+			}
+		}
 	}
 
 	public class Channel : ChannelItem
@@ -289,6 +298,27 @@ namespace Microsoft.ContentManagement.Publishing
 		public IEnumerator GetEnumerator()
 		{
 			return List.GetEnumerator();
+		}
+
+		/// <summary>A new collection with the items of both.</summary>
+		public ChannelItemCollection Union(ChannelItemCollection other)
+		{
+			ArrayList union = new ArrayList(List);
+			union.AddRange(other.List);
+			return new ChannelItemCollection(union);
+		}
+
+		public void SortByStartDate()
+		{
+			List.Sort(new StartDateComparer());
+		}
+
+		private class StartDateComparer : IComparer
+		{
+			public int Compare(object x, object y)
+			{
+				return ((ChannelItem)x).StartDate.CompareTo(((ChannelItem)y).StartDate);
+			}
 		}
 	}
 

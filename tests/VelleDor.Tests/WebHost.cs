@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Web;
+using System.Web.Hosting;
+
+namespace VelleDor.Tests
+{
+	/// <summary>
+	/// Runs test code inside an ASP.NET application domain rooted at the test's output folder
+	/// (its web.config is the tests' App.config), with HttpContext.Current set to a request of
+	/// the given page and query.
+	/// </summary>
+	public class WebHost : MarshalByRefObject
+	{
+		private static WebHost host;
+
+		public static void Run(string page, string query, Action body)
+		{
+			if (host == null)
+			{
+				// ASP.NET loads the application's assemblies from its bin folder only
+				string dir = AppDomain.CurrentDomain.BaseDirectory;
+				Directory.CreateDirectory(Path.Combine(dir, "bin"));
+				foreach (string file in Directory.GetFiles(dir))
+				{
+					if (file.EndsWith(".dll") || file.EndsWith(".exe"))
+					{
+						File.Copy(file, Path.Combine(Path.Combine(dir, "bin"), Path.GetFileName(file)), true);
+					}
+				}
+				host = (WebHost)ApplicationHost.CreateApplicationHost(typeof(WebHost), "/", AppDomain.CurrentDomain.BaseDirectory);
+			}
+			host.Execute(page, query, body);
+		}
+
+		public void Execute(string page, string query, Action body)
+		{
+			StringWriter output = new StringWriter();
+			HttpContext.Current = new HttpContext(new SimpleWorkerRequest(page, query, output));
+			try
+			{
+				body();
+			}
+			finally
+			{
+				HttpContext.Current = null;
+			}
+		}
+
+		public override object InitializeLifetimeService()
+		{
+			return null;
+		}
+	}
+}
