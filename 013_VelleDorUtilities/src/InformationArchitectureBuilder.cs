@@ -6,7 +6,6 @@ using System.Xml;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using Microsoft.ContentManagement.Publishing;
-using VelleDor.Licensing;
 namespace VelleDor.Utilities {
     /// <summary>
     /// Builds a channel tree on the server from an XML document whose first element is a wrapper
