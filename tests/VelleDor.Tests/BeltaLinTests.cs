@@ -87,6 +87,7 @@ namespace VelleDor.Tests
 
 			belta.DeletePost(id);
 			Assert.Null(Load(belta.GetPosts()).SelectSingleNode("data/Post[@postId='" + id + "']"));
+			belta.DeleteServiceArea(area);
 		}
 
 		[Fact]

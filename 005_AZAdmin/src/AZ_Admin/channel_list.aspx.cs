@@ -13,9 +13,6 @@ namespace AZ_Admin
 	using Microsoft.ContentManagement.Publishing;
 	using Microsoft.ContentManagement.Publishing.Extensions.Placeholders;
 	using Microsoft.ContentManagement.WebControls;
-	using Microsoft.ContentManagement.Publishing.Navigation;
-	using Microsoft.ContentManagement.Security;
-	using Microsoft.ContentManagement.Publishing.Security;
 	using VelleDor.Utils;
 	
 	public class channel_list : System.Web.UI.Page

@@ -82,11 +82,11 @@ namespace AZ_Admin {
             objAZ.UpdateServiceArea(System.Convert.ToInt16(id),
               httpRequest.Form["serviceName"], httpRequest.Form["displayName"], strLink);
             // Redirect ends the response, so the form is not rendered after a save.
-            httpResponse.Redirect("service_maint.aspx");
+            httpResponse.Redirect("section_maint.aspx");
           } else {
             objAZ.InsertServiceArea(httpRequest.Form["serviceName"],
               httpRequest.Form["displayName"], strLink);
-            httpResponse.Redirect("service_maint.aspx");
+            httpResponse.Redirect("section_maint.aspx");
           }
         }
       }

@@ -11,11 +11,9 @@ namespace VelleDor.Utils
 	using System.Text;
 	using System.Xml.XPath;
 	using System.Data.SqlClient;
-	using Microsoft.ContentManagement.Common;
 	using Microsoft.ContentManagement.Publishing;
 	using Microsoft.ContentManagement.Publishing.Extensions.Placeholders;
 	using Microsoft.ContentManagement.WebControls;
-	using Microsoft.ContentManagement.Publishing.Navigation;
 	using PlaceHolders = Microsoft.ContentManagement.Publishing.Extensions.Placeholders;
 
 	/// <summary>

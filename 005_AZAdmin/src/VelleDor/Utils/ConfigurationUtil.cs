@@ -10,8 +10,6 @@ namespace VelleDor.Utils
 	using Microsoft.ContentManagement.Publishing;
 	using Microsoft.ContentManagement.Publishing.Extensions.Placeholders;
 	using Microsoft.ContentManagement.WebControls;
-	using Microsoft.ContentManagement.Publishing.Navigation;
-	using Microsoft.ContentManagement.Common;
 
 	internal class ConfigurationUtil
 	{

@@ -1,0 +1,1 @@
+<%@ Application Inherits="AZ_Admin.Global" %>

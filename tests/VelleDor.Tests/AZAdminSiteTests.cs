@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace VelleDor.Tests
+{
+	/// <summary>The A-Z admin site as scripts/test serves it on 127.0.0.1:8080.</summary>
+	public class AZAdminSiteTests
+	{
+		private const string Site = "http://127.0.0.1:8080/AZ_Admin/";
+
+		private static string Request(string page, string form, out string location)
+		{
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Site + page);
+			request.AllowAutoRedirect = false;
+			if (form != null)
+			{
+				byte[] body = Encoding.UTF8.GetBytes(form);
+				request.Method = "POST";
+				request.ContentType = "application/x-www-form-urlencoded";
+				request.GetRequestStream().Write(body, 0, body.Length);
+			}
+			using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+			{
+				location = response.Headers["Location"];
+				return new StreamReader(response.GetResponseStream()).ReadToEnd();
+			}
+		}
+
+		private static string Request(string page, string form = null)
+		{
+			string location;
+			return Request(page, form, out location);
+		}
+
+		private static string Id(string html, string page, string name)
+		{
+			return Regex.Match(html, Regex.Escape(page) + @"\?id=(\d+)"">" + name + "<").Groups[1].Value;
+		}
+
+		[Fact]
+		public void ServiceAreaIsAddedAfterARejectedSubmitEditedAndDeleted()
+		{
+			string name = "area" + Guid.NewGuid().ToString("N");
+			Assert.Contains("Enter the service name", Request("post.aspx", "cmdSubmit=Save&serviceName=&displayName=Roads"));
+			Assert.Contains("Link: /Channels/services<", Request("post.aspx", "guidChannel=%7B9A2F3C10-1B44-4D6E-8C0A-000000000020%7D&serviceName=" + name));
+			string location;
+			Request("post.aspx", "cmdSubmit=Save&guidChannel=%7B9A2F3C10-1B44-4D6E-8C0A-000000000020%7D&guidPosting=&serviceName=" + name + "&displayName=Roads", out location);
+			Assert.EndsWith("/section_maint.aspx", location);
+
+			string id = Id(Request("section_maint.aspx"), "post.aspx", name);
+			string form = Request("post.aspx?id=" + id);
+			Assert.Contains("name=\"serviceName\" value=\"" + name + "\"", form);
+			Assert.Contains("Link: /Channels/services<", form);
+			Request("post.aspx?id=" + id, "cmdSubmit=Save&guidChannel=&guidPosting=%7B9A2F3C10-1B44-4D6E-8C0A-000000000021%7D&serviceName=" + name + "&displayName=Car+parks");
+			Assert.Contains("Link: /Channels/services/parking<", Request("post.aspx?id=" + id));
+			Assert.Contains("<td>Car parks</td>", Request("section_maint.aspx"));
+
+			Assert.DoesNotContain(name, Request("section_maint.aspx", "areaId=" + id));
+		}
+
+		[Fact]
+		public void EntryIsAddedAfterARejectedSubmitEditedAndDeleted()
+		{
+			string area = "area" + Guid.NewGuid().ToString("N");
+			Request("post.aspx", "cmdSubmit=Save&guidChannel=&guidPosting=&serviceName=" + area + "&displayName=Waste");
+			string areaId = Id(Request("section_maint.aspx"), "post.aspx", area);
+			Assert.Contains("pick('areaId', '" + areaId + "')\">Waste<", Request("service_list.aspx"));
+
+			string name = "post" + Guid.NewGuid().ToString("N");
+			string rejected = Request("post_form.aspx", "cmdSubmit=Save&areaId=" + areaId + "&postName=&displayName=Bins&altText=");
+			Assert.Contains("Please enter a name for the post", rejected);
+			Assert.Contains("Please select a posting to link to", rejected);
+			string location;
+			Request("post_form.aspx", "cmdSubmit=Save&areaId=" + areaId + "&guidPosting=%7B9A2F3C10-1B44-4D6E-8C0A-000000000021%7D&postName=" + name + "&displayName=Bins&altText=Bin+day", out location);
+			Assert.EndsWith("/post_maint.aspx", location);
+
+			string id = Id(Request("post_maint.aspx"), "post_form.aspx", name);
+			string form = Request("post_form.aspx?id=" + id);
+			Assert.Contains("Service area: Waste<", form);
+			Assert.Contains("Posting: /Channels/services/parking<", form);
+			Assert.Contains("name=\"altText\" value=\"Bin day\"", form);
+			Request("post_form.aspx?id=" + id, "cmdSubmit=Save&areaId=" + areaId + "&guidPosting=%7B9A2F3C10-1B44-4D6E-8C0A-000000000011%7D&postName=" + name + "&displayName=Bin+collections&altText=");
+			Assert.Contains("Posting: /Channels/news/item1<", Request("post_form.aspx?id=" + id));
+
+			Assert.DoesNotContain(name, Request("post_maint.aspx", "postId=" + id));
+			Request("section_maint.aspx", "areaId=" + areaId);
+		}
+
+		[Fact]
+		public void PickersOfferTheRepositorysChannelsAndPostings()
+		{
+			Request("channel_list.aspx");
+			string channels = Request("channel.xml");
+			Assert.Contains("path=\"/Channels/news\"", channels);
+			Assert.Contains("guid=\"{9A2F3C10-1B44-4D6E-8C0A-000000000020}\"", channels);
+			string postings = Request("posting_list.aspx", "guidChannel=%7B9A2F3C10-1B44-4D6E-8C0A-000000000010%7D");
+			Assert.Contains("pick('guidPosting', '{9A2F3C10-1B44-4D6E-8C0A-000000000012}', 'guidChannel')\">/Channels/news/item2<", postings);
+		}
+	}
+}
