@@ -82,15 +82,30 @@ namespace Microsoft.ContentManagement.Publishing
 
 namespace Microsoft.ContentManagement.Publishing
 {
+	/// <summary>The context of a page: its channel and posting.</summary>
+	public abstract class CmsAspContext : CmsContext
+	{
+		internal Channel channel;
+		internal Posting posting;
+
+		public Channel Channel
+		{
+			get { return channel; }
+		}
+
+		public Posting Posting
+		{
+			get { return posting; }
+		}
+	}
+
 	/// <summary>
 	/// The context of a web request: NRNODEGUID names the current posting (its parent is the
-	/// current channel) or channel, NRMODE the publishing mode.
+	/// current channel) or channel, NRMODE the publishing mode; with WBCMODE=AuthoringNew,
+	/// NRCHANNELGUID and NRTEMPLATEGUID make a new, unsaved posting of that template there.
 	/// </summary>
-	public class CmsHttpContext : CmsContext
+	public class CmsHttpContext : CmsAspContext
 	{
-		private Channel channel;
-		private Posting posting;
-
 		public static CmsHttpContext Current
 		{
 			get
@@ -119,18 +134,17 @@ namespace Microsoft.ContentManagement.Publishing
 			}
 			string node = query["NRNODEGUID"];
 			HierarchyItem item = node == null ? null : Searches.GetByGuid(node);
+			if (string.Compare(query["WBCMODE"], "AuthoringNew", true) == 0 && query["NRCHANNELGUID"] != null)
+			{
+				Template template = Searches.GetByGuid(query["NRTEMPLATEGUID"] ?? "") as Template;
+				Channel parent = Searches.GetByGuid(query["NRCHANNELGUID"]) as Channel;
+				if (template != null && parent != null)
+				{
+					item = Posting.CreateNew(parent, template);
+				}
+			}
 			posting = item as Posting;
 			channel = posting != null ? (Channel)posting.Parent : item as Channel;
-		}
-
-		public Channel Channel
-		{
-			get { return channel; }
-		}
-
-		public Posting Posting
-		{
-			get { return posting; }
 		}
 	}
 }

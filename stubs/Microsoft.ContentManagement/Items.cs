@@ -72,7 +72,7 @@ namespace Microsoft.ContentManagement.Publishing
 			}
 		}
 
-		public HierarchyItem Parent
+		public virtual HierarchyItem Parent
 		{
 			get { return Repository.Wrap(Element.ParentNode as XmlElement); }
 		}
@@ -100,6 +100,16 @@ namespace Microsoft.ContentManagement.Publishing
 		public abstract string Url
 		{
 			get;
+		}
+
+		public string UrlModePublished
+		{
+			get { return Url; }
+		}
+
+		public string UrlModeUnpublished
+		{
+			get { return Url + "&NRMODE=Unpublished&WBCMODE=PresentationUnpublished"; }
 		}
 
 		public DateTime StartDate
@@ -155,6 +165,36 @@ namespace Microsoft.ContentManagement.Publishing
 			}
 		}
 
+		/// <summary>The item at a path relative to this channel ("..", ".", names), or null.</summary>
+		public ChannelItem GetByRelativePath(string path)
+		{
+			HierarchyItem item = this;
+			foreach (string name in path.Split('/'))
+			{
+				if (item == null || name.Length == 0 || name == ".")
+				{
+					continue;
+				}
+				if (name == "..")
+				{
+					item = item.Parent;
+					continue;
+				}
+				HierarchyItem next = null;
+				foreach (XmlNode child in item.Element.ChildNodes)
+				{
+					XmlElement element = child as XmlElement;
+					if (element != null && element.HasAttribute("guid") && string.Compare(element.GetAttribute("name"), name, true) == 0)
+					{
+						next = Repository.Wrap(element);
+						break;
+					}
+				}
+				item = next;
+			}
+			return item as ChannelItem;
+		}
+
 		public Channel CreateChannel()
 		{
 			return (Channel)Repository.Wrap(Repository.CreateItem(Element, "channel", "New Channel"));
@@ -163,8 +203,74 @@ namespace Microsoft.ContentManagement.Publishing
 
 	public class Posting : ChannelItem
 	{
+		/// <summary>The channel of a new posting that is not saved yet.</summary>
+		internal Channel NewIn;
+
 		internal Posting(XmlElement element) : base(element)
 		{
+		}
+
+		/// <summary>A new, unsaved posting of the template in the channel.</summary>
+		internal static Posting CreateNew(Channel channel, Template template)
+		{
+			XmlElement element = channel.Element.OwnerDocument.CreateElement("posting");
+			element.SetAttribute("guid", System.Guid.NewGuid().ToString().ToUpper());
+			element.SetAttribute("name", "New Posting");
+			element.SetAttribute("template", template.Guid);
+			element.SetAttribute("state", PostingState.New.ToString());
+			Posting posting = new Posting(element);
+			posting.NewIn = channel;
+			return posting;
+		}
+
+		public override HierarchyItem Parent
+		{
+			get { return NewIn != null ? NewIn : base.Parent; }
+		}
+
+		/// <summary>The placeholders the template defines, with this posting's content.</summary>
+		public PlaceholderCollection Placeholders
+		{
+			get
+			{
+				ArrayList list = new ArrayList();
+				Template template = Template;
+				XmlNodeList definitions = template == null ? Element.SelectNodes("placeholder") : template.Element.SelectNodes("placeholderDefinition");
+				foreach (XmlElement definition in definitions)
+				{
+					string name = definition.GetAttribute("name");
+					XmlElement content = (XmlElement)Element.SelectSingleNode("placeholder[@name='" + name + "']");
+					if (content == null)
+					{
+						content = Element.OwnerDocument.CreateElement("placeholder");
+						content.SetAttribute("name", name);
+						Element.AppendChild(content);
+					}
+					list.Add(Placeholder.Wrap(content, definition.GetAttribute("type"), this));
+				}
+				return new PlaceholderCollection(list);
+			}
+		}
+
+		/// <summary>Writes the posting into the repository file, a new one into its channel.</summary>
+		internal void Save()
+		{
+			lock (Repository.Lock)
+			{
+				if (NewIn != null)
+				{
+					Element.SetAttribute("state", PostingState.Saved.ToString());
+					NewIn.Element.AppendChild(Element);
+					NewIn = null;
+				}
+			}
+			Repository.Save();
+		}
+
+		internal void Approve()
+		{
+			Element.SetAttribute("state", PostingState.Published.ToString());
+			Repository.Save();
 		}
 
 		public Template Template

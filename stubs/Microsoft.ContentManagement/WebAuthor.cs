@@ -41,5 +41,38 @@ namespace Microsoft.ContentManagement.WebControls
 		{
 			get { return mode; }
 		}
+
+		/// <summary>Shows the error on the page.</summary>
+		public void RaiseErrorEvent(WebAuthorErrorEventArgs e)
+		{
+			System.Web.UI.Page page = HttpContext.Current.Handler as System.Web.UI.Page;
+			if (page != null)
+			{
+				System.Web.UI.Control parent = page.Form != null ? (System.Web.UI.Control)page.Form : page;
+				parent.Controls.Add(new System.Web.UI.LiteralControl("<div class=\"cmsError\">" + HttpUtility.HtmlEncode(e.Exception.Message) + "</div>"));
+			}
+		}
+	}
+
+	public class WebAuthorErrorEventArgs : EventArgs
+	{
+		private readonly string errorCode;
+		private readonly Exception exception;
+
+		public WebAuthorErrorEventArgs(string errorCode, Exception exception)
+		{
+			this.errorCode = errorCode;
+			this.exception = exception;
+		}
+
+		public string ErrorCode
+		{
+			get { return errorCode; }
+		}
+
+		public Exception Exception
+		{
+			get { return exception; }
+		}
 	}
 }

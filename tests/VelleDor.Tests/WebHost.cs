@@ -41,6 +41,11 @@ namespace VelleDor.Tests
 			{
 				body();
 			}
+			catch (Exception e)
+			{
+				// the assertions' exceptions do not cross application domains
+				throw new Exception(e.GetType().Name + ": " + e.Message + Environment.NewLine + e.StackTrace);
+			}
 			finally
 			{
 				HttpContext.Current = null;

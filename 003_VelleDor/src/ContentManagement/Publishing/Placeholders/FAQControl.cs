@@ -10,10 +10,8 @@ using System.Drawing;
 using System.Drawing.Design;
 using VelleDor.Utilities;
 using Microsoft.ContentManagement.WebControls;
-using Microsoft.ContentManagement.WebControls.Design;
 using Microsoft.ContentManagement.Publishing;
 using Microsoft.ContentManagement.Publishing.Extensions.Placeholders;
-using Microsoft.ContentManagement.Publishing.Extensions.Resources;
 using braveno.ComponentModel.LicenseProvider;
 
 

@@ -1,0 +1,242 @@
+// Stand-in for Microsoft Content Management Server 2002: the base of placeholder controls and
+// the Web Author console's actions, posted by the template page as the form field cmsAction
+// (Save: every placeholder control saves its content and the posting is saved; Approve: the
+// current posting is approved).
+using System;
+using System.Collections;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using Microsoft.ContentManagement.Publishing;
+using Microsoft.ContentManagement.Publishing.Events;
+
+namespace Microsoft.ContentManagement.WebControls
+{
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public class SupportedPlaceholderDefinitionTypeAttribute : Attribute
+	{
+		public SupportedPlaceholderDefinitionTypeAttribute(Type definitionType)
+		{
+		}
+	}
+
+	public class PlaceholderControlEventArgs : EventArgs
+	{
+		private readonly Posting posting;
+
+		internal PlaceholderControlEventArgs(Posting posting)
+		{
+			this.posting = posting;
+		}
+
+		public Posting Posting
+		{
+			get { return posting; }
+		}
+	}
+
+	public class PlaceholderControlCancelEventArgs : PlaceholderControlEventArgs
+	{
+		private bool cancel;
+
+		internal PlaceholderControlCancelEventArgs(Posting posting) : base(posting)
+		{
+		}
+
+		public bool Cancel
+		{
+			get { return cancel; }
+			set { cancel = value; }
+		}
+	}
+
+	public class PlaceholderControlSavingEventArgs : PlaceholderControlCancelEventArgs
+	{
+		internal PlaceholderControlSavingEventArgs(Posting posting) : base(posting)
+		{
+		}
+
+		public bool IsTemporarySaveForPreview
+		{
+			get { return false; }
+		}
+	}
+
+	public class PlaceholderControlSaveEventArgs : PlaceholderControlEventArgs
+	{
+		internal PlaceholderControlSaveEventArgs(Posting posting) : base(posting)
+		{
+		}
+
+		public bool IsTemporarySaveForPreview
+		{
+			get { return false; }
+		}
+	}
+
+	/// <summary>The container of a placeholder control's authoring or presentation controls.</summary>
+	public class BaseModeContainer : Control, INamingContainer
+	{
+	}
+
+	public abstract class BasePlaceholderControl : Control, INamingContainer
+	{
+		private const string AuthoringContainerID = "AuthoringModeControlsContainer";
+		private const string PresentationContainerID = "PresentationModeControlsContainer";
+		private string placeholderToBind = "";
+
+		public string PlaceholderToBind
+		{
+			get { return placeholderToBind; }
+			set { placeholderToBind = value; }
+		}
+
+		/// <summary>The bound placeholder of the current posting, or null.</summary>
+		public Placeholder BoundPlaceholder
+		{
+			get
+			{
+				CmsHttpContext cms = CmsHttpContext.Current;
+				return cms == null || cms.Posting == null ? null : cms.Posting.Placeholders[placeholderToBind];
+			}
+		}
+
+		private static bool Authoring
+		{
+			get
+			{
+				WebAuthorContextMode mode = WebAuthorContext.Current.Mode;
+				return mode == WebAuthorContextMode.AuthoringNew || mode == WebAuthorContextMode.AuthoringReedit;
+			}
+		}
+
+		protected abstract void CreateAuthoringChildControls(BaseModeContainer authoringContainer);
+		protected abstract void CreatePresentationChildControls(BaseModeContainer presentationContainer);
+		protected abstract void LoadPlaceholderContentForAuthoring(PlaceholderControlEventArgs e);
+		protected abstract void LoadPlaceholderContentForPresentation(PlaceholderControlEventArgs e);
+		protected abstract void SavePlaceholderContent(PlaceholderControlSaveEventArgs e);
+
+		protected virtual void OnPopulatingDefaultContent(PlaceholderControlCancelEventArgs e)
+		{
+		}
+
+		protected virtual void OnSavingContent(PlaceholderControlSavingEventArgs e)
+		{
+		}
+
+		protected override void CreateChildControls()
+		{
+			BaseModeContainer container = new BaseModeContainer();
+			if (Authoring)
+			{
+				container.ID = AuthoringContainerID;
+				Controls.Add(container);
+				CreateAuthoringChildControls(container);
+			}
+			else
+			{
+				container.ID = PresentationContainerID;
+				Controls.Add(container);
+				CreatePresentationChildControls(container);
+			}
+		}
+
+		protected override void OnInit(EventArgs e)
+		{
+			base.OnInit(e);
+			if (Page != null && Page.Items[typeof(BasePlaceholderControl)] == null)
+			{
+				Page.Items[typeof(BasePlaceholderControl)] = this;
+				Page.LoadComplete += new EventHandler(Page_LoadComplete);
+			}
+		}
+
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
+			EnsureChildControls();
+			Posting posting = CmsHttpContext.Current.Posting;
+			bool firstRequest = Page == null || !Page.IsPostBack;
+			if (!Authoring)
+			{
+				LoadPlaceholderContentForPresentation(new PlaceholderControlEventArgs(posting));
+			}
+			else if (firstRequest)
+			{
+				if (WebAuthorContext.Current.Mode == WebAuthorContextMode.AuthoringNew)
+				{
+					OnPopulatingDefaultContent(new PlaceholderControlCancelEventArgs(posting));
+				}
+				LoadPlaceholderContentForAuthoring(new PlaceholderControlEventArgs(posting));
+			}
+		}
+
+		/// <summary>Saves this control's content; false when the saving was cancelled.</summary>
+		internal bool Save(Posting posting)
+		{
+			EnsureChildControls();
+			PlaceholderControlSavingEventArgs saving = new PlaceholderControlSavingEventArgs(posting);
+			OnSavingContent(saving);
+			if (saving.Cancel)
+			{
+				return false;
+			}
+			Placeholder placeholder = BoundPlaceholder;
+			CmsContext context = CmsHttpContext.Current;
+			if (!PostingEvents.Current.RaiseChanging(placeholder, PublishingAction.PlaceholderPropertyChange, context))
+			{
+				return false;
+			}
+			SavePlaceholderContent(new PlaceholderControlSaveEventArgs(posting));
+			PostingEvents.Current.RaiseChanged(placeholder, PublishingAction.PlaceholderPropertyChange, context);
+			return true;
+		}
+
+		/// <summary>Carries out the console action the page posted.</summary>
+		private void Page_LoadComplete(object sender, EventArgs e)
+		{
+			string action = Page.Request.Form["cmsAction"];
+			CmsHttpContext cms = CmsHttpContext.Current;
+			Posting posting = cms.Posting;
+			if (posting == null || action == null)
+			{
+				return;
+			}
+			if (action == "Save")
+			{
+				bool saved = true;
+				foreach (BasePlaceholderControl control in FindAll(Page, new ArrayList()))
+				{
+					saved &= control.Save(posting);
+				}
+				if (saved)
+				{
+					bool created = posting.NewIn != null;
+					posting.Save();
+					if (created)
+					{
+						PostingEvents.Current.RaiseChanged(posting, PublishingAction.Create, cms);
+					}
+				}
+			}
+			else if (action == "Approve" && PostingEvents.Current.RaiseChanging(posting, PublishingAction.Approve, cms))
+			{
+				posting.Approve();
+				PostingEvents.Current.RaiseChanged(posting, PublishingAction.Approve, cms);
+			}
+		}
+
+		private static ArrayList FindAll(Control parent, ArrayList found)
+		{
+			foreach (Control child in parent.Controls)
+			{
+				if (child is BasePlaceholderControl)
+				{
+					found.Add(child);
+				}
+				FindAll(child, found);
+			}
+			return found;
+		}
+	}
+}

@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Web.UI;
+using Microsoft.ContentManagement.Publishing;
+
+namespace VelleDor.Tests
+{
+	/// <summary>
+	/// Drives a placeholder control as its page would, past the licence check in OnInit: the
+	/// stand-in's steps are called directly, inside a WebHost request.
+	/// </summary>
+	public static class Placeholders
+	{
+		public static object Call(Control control, string method, params object[] args)
+		{
+			try
+			{
+				return control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(control, args);
+			}
+			catch (TargetInvocationException e)
+			{
+				throw e.InnerException;
+			}
+		}
+
+		/// <summary>Event arguments of the named kind for the current posting.</summary>
+		public static object Args(string kind)
+		{
+			Type type = typeof(Microsoft.ContentManagement.WebControls.BasePlaceholderControl).Assembly.GetType("Microsoft.ContentManagement.WebControls.PlaceholderControl" + kind + "EventArgs");
+			return Activator.CreateInstance(type, BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { CmsHttpContext.Current.Posting }, null);
+		}
+
+		public static string Render(Control control)
+		{
+			StringWriter text = new StringWriter();
+			control.RenderControl(new HtmlTextWriter(text));
+			return text.ToString();
+		}
+
+		public static Control Find(Control parent, string id)
+		{
+			foreach (Control child in parent.Controls)
+			{
+				Control found = child.ID == id ? child : Find(child, id);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
+		}
+	}
+}
