@@ -882,7 +882,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 			try
 			{
 				XPathNavigator o_nav = xmlData.CreateNavigator();			
-				XPathNodeIterator o_iter = o_nav.Select("/contact/contactGuid");
+				XPathNodeIterator o_iter = o_nav.Select("/" + NodeName + "/contactGuid");
 
 				while (o_iter.MoveNext())
 				{
@@ -1374,7 +1374,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 							XPathNavigator o_nav = doc.CreateNavigator();
 							
 							o_nav.MoveToFirstChild();
-							if ((o_nav.LocalName == m_cstr_NODE_NAME) && (o_nav.GetAttribute(m_cstr_XML_ENABLED_ATTRIBUTE,"").ToString().ToLower() == "true"))
+							if ((o_nav.LocalName == NodeName) && (o_nav.GetAttribute(m_cstr_XML_ENABLED_ATTRIBUTE,"").ToString().ToLower() == "true"))
 							{
 								chkEnable.Checked = true;
 								blnChecksSaved = true;
@@ -1428,7 +1428,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 											} 
 											else
 											{
-												lblSelectedPostPath.Text = m_cstr_AUTH_NO_CONTACT_SELECTED_TEXT;
+												lblSelectedPostPath.Text = NoContactDefinedText;
 											}
 											
 											break;
@@ -1478,7 +1478,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 						}
 						else
 						{
-							lblSelectedPostPath.Text = m_cstr_AUTH_NO_CONTACT_SELECTED_TEXT;
+							lblSelectedPostPath.Text = NoContactDefinedText;
 						}
 
 						break;
@@ -1486,7 +1486,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 
 					case WebAuthorContextMode.AuthoringNew:
 
-						lblSelectedPostPath.Text = m_cstr_AUTH_NO_CONTACT_SELECTED_TEXT;
+						lblSelectedPostPath.Text = NoContactDefinedText;
 						
 						// check 'visible' and checkboxes not set to save defaults if this is a new page
 
@@ -1551,7 +1551,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 				}
 			}
 			
-			XmlNode nodeContact = xmlData.SelectSingleNode(m_cstr_NODE_NAME);
+			XmlNode nodeContact = xmlData.SelectSingleNode(NodeName);
 			sEnabled = (nodeContact.Attributes)[0].Value;
 
 			if (sEnabled.ToLower() == "true")

@@ -44,6 +44,16 @@ namespace Microsoft.ContentManagement.Publishing
 			get { return mode; }
 		}
 
+		public bool UserCanAuthor
+		{
+			get { return User.Current != null && User.Current.CanAuthor; }
+		}
+
+		public bool UserCanApprove
+		{
+			get { return User.Current != null && User.Current.CanApprove; }
+		}
+
 		/// <summary>Writes every change back to the repository file.</summary>
 		public void CommitAll()
 		{
@@ -76,6 +86,7 @@ namespace Microsoft.ContentManagement.Publishing
 				throw new CmsAccessDeniedException("Access denied", new Exception("The password given for " + logon + " is wrong."));
 			}
 			mode = publishingMode;
+			User.Signed = new User(user);
 		}
 	}
 }
@@ -145,6 +156,58 @@ namespace Microsoft.ContentManagement.Publishing
 			}
 			posting = item as Posting;
 			channel = posting != null ? (Channel)posting.Parent : item as Channel;
+		}
+	}
+}
+
+namespace Microsoft.ContentManagement.Publishing
+{
+	/// <summary>
+	/// A repository user (<user logon="WINNT://DOMAIN/name" password="..." rights="author approve"/>).
+	/// In a web request the user is the request's signed-in user, else the one named by
+	/// appSettings "CmsUser" (the site's Windows sign-in); in a program, the one authenticated.
+	/// </summary>
+	internal class User
+	{
+		[ThreadStatic]
+		internal static User Signed;
+		private readonly XmlElement element;
+
+		internal User(XmlElement element)
+		{
+			this.element = element;
+		}
+
+		internal static User Current
+		{
+			get
+			{
+				System.Web.HttpContext http = System.Web.HttpContext.Current;
+				if (http == null)
+				{
+					return Signed;
+				}
+				string logon = http.User != null && http.User.Identity.IsAuthenticated
+					? http.User.Identity.Name
+					: System.Configuration.ConfigurationManager.AppSettings["CmsUser"];
+				XmlElement user = logon == null ? null : Repository.FindUser(logon.StartsWith("WINNT://") ? logon : "WINNT://" + logon.Replace('\\', '/'));
+				return user == null ? null : new User(user);
+			}
+		}
+
+		private bool Has(string right)
+		{
+			return (" " + element.GetAttribute("rights") + " ").IndexOf(" " + right + " ") >= 0;
+		}
+
+		internal bool CanAuthor
+		{
+			get { return Has("author"); }
+		}
+
+		internal bool CanApprove
+		{
+			get { return Has("approve"); }
 		}
 	}
 }

@@ -144,6 +144,12 @@ namespace Microsoft.ContentManagement.Publishing
 			set { Element.SetAttribute("hidden", value ? "true" : "false"); }
 		}
 
+		/// <summary>Whether the current user may create postings here.</summary>
+		public bool CanCreatePostings
+		{
+			get { return User.Current != null && User.Current.CanAuthor; }
+		}
+
 		public CustomPropertyCollection CustomProperties
 		{
 			get { return new CustomPropertyCollection(Element); }
@@ -312,12 +318,39 @@ namespace Microsoft.ContentManagement.Publishing
 		internal TemplateGallery(XmlElement element) : base(element)
 		{
 		}
+
+		public new TemplateGallery Parent
+		{
+			get { return base.Parent as TemplateGallery; }
+		}
+
+		public bool IsRoot
+		{
+			get { return Parent == null; }
+		}
+
+		public TemplateGalleryCollection TemplateGalleries
+		{
+			get { return new TemplateGalleryCollection(Children("templateGallery")); }
+		}
+	}
+
+	public class TemplateGalleryCollection : ChannelItemCollection
+	{
+		internal TemplateGalleryCollection(ArrayList list) : base(list)
+		{
+		}
 	}
 
 	public class Template : HierarchyItem
 	{
 		internal Template(XmlElement element) : base(element)
 		{
+		}
+
+		public new TemplateGallery Parent
+		{
+			get { return base.Parent as TemplateGallery; }
 		}
 
 		public string SourceFile

@@ -141,16 +141,6 @@ namespace Microsoft.ContentManagement.WebControls
 			}
 		}
 
-		protected override void OnInit(EventArgs e)
-		{
-			base.OnInit(e);
-			if (Page != null && Page.Items[typeof(BasePlaceholderControl)] == null)
-			{
-				Page.Items[typeof(BasePlaceholderControl)] = this;
-				Page.LoadComplete += new EventHandler(Page_LoadComplete);
-			}
-		}
-
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
@@ -192,41 +182,7 @@ namespace Microsoft.ContentManagement.WebControls
 			return true;
 		}
 
-		/// <summary>Carries out the console action the page posted.</summary>
-		private void Page_LoadComplete(object sender, EventArgs e)
-		{
-			string action = Page.Request.Form["cmsAction"];
-			CmsHttpContext cms = CmsHttpContext.Current;
-			Posting posting = cms.Posting;
-			if (posting == null || action == null)
-			{
-				return;
-			}
-			if (action == "Save")
-			{
-				bool saved = true;
-				foreach (BasePlaceholderControl control in FindAll(Page, new ArrayList()))
-				{
-					saved &= control.Save(posting);
-				}
-				if (saved)
-				{
-					bool created = posting.NewIn != null;
-					posting.Save();
-					if (created)
-					{
-						PostingEvents.Current.RaiseChanged(posting, PublishingAction.Create, cms);
-					}
-				}
-			}
-			else if (action == "Approve" && PostingEvents.Current.RaiseChanging(posting, PublishingAction.Approve, cms))
-			{
-				posting.Approve();
-				PostingEvents.Current.RaiseChanged(posting, PublishingAction.Approve, cms);
-			}
-		}
-
-		private static ArrayList FindAll(Control parent, ArrayList found)
+		internal static ArrayList FindAll(Control parent, ArrayList found)
 		{
 			foreach (Control child in parent.Controls)
 			{
@@ -238,5 +194,67 @@ namespace Microsoft.ContentManagement.WebControls
 			}
 			return found;
 		}
+	}
+
+	/// <summary>
+	/// Carries out the console's actions: registered in the site's web.config, it watches each
+	/// page for the posted cmsAction.
+	/// </summary>
+	public class CmsConsoleModule : IHttpModule
+	{
+		public void Init(HttpApplication application)
+		{
+			application.PreRequestHandlerExecute += new EventHandler(Application_PreRequestHandlerExecute);
+		}
+
+		public void Dispose()
+		{
+		}
+
+		private static void Application_PreRequestHandlerExecute(object sender, EventArgs e)
+		{
+			Page page = ((HttpApplication)sender).Context.Handler as Page;
+			if (page != null)
+			{
+				page.LoadComplete += new EventHandler(Page_LoadComplete);
+			}
+		}
+
+		/// <summary>Carries out the console action the page posted.</summary>
+		private static void Page_LoadComplete(object sender, EventArgs e)
+		{
+			Page page = (Page)sender;
+			string action = page.Request.Form["cmsAction"];
+			CmsHttpContext cms = CmsHttpContext.Current;
+			Posting posting = cms.Posting;
+			if (posting == null || action == null)
+			{
+				return;
+			}
+			if (action == "Save")
+			{
+				bool saved = true;
+				foreach (BasePlaceholderControl control in BasePlaceholderControl.FindAll(page, new ArrayList()))
+				{
+					saved &= control.Save(posting);
+				}
+				if (saved)
+				{
+					bool created = posting.NewIn != null;
+					posting.Save();
+					if (created)
+					{
+						PostingEvents.Current.RaiseChanged(posting, PublishingAction.Create, cms);
+						page.Response.Redirect(posting.Url + "&WBCMODE=AuthoringReedit");
+					}
+				}
+			}
+			else if (action == "Approve" && PostingEvents.Current.RaiseChanging(posting, PublishingAction.Approve, cms))
+			{
+				posting.Approve();
+				PostingEvents.Current.RaiseChanged(posting, PublishingAction.Approve, cms);
+			}
+		}
+
 	}
 }

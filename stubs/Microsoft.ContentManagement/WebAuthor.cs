@@ -42,6 +42,12 @@ namespace Microsoft.ContentManagement.WebControls
 			get { return mode; }
 		}
 
+		/// <summary>The template's page opening a new posting of it in the channel.</summary>
+		public string GetAuthoringNewUrl(Microsoft.ContentManagement.Publishing.Template template, Microsoft.ContentManagement.Publishing.Channel channel)
+		{
+			return template.SourceFile + "?WBCMODE=AuthoringNew&NRCHANNELGUID=" + HttpUtility.UrlEncode(channel.Guid) + "&NRTEMPLATEGUID=" + HttpUtility.UrlEncode(template.Guid);
+		}
+
 		/// <summary>Shows the error on the page.</summary>
 		public void RaiseErrorEvent(WebAuthorErrorEventArgs e)
 		{
@@ -51,6 +57,15 @@ namespace Microsoft.ContentManagement.WebControls
 				System.Web.UI.Control parent = page.Form != null ? (System.Web.UI.Control)page.Form : page;
 				parent.Controls.Add(new System.Web.UI.LiteralControl("<div class=\"cmsError\">" + HttpUtility.HtmlEncode(e.Exception.Message) + "</div>"));
 			}
+		}
+	}
+
+	/// <summary>A control of the Web Author console.</summary>
+	public abstract class BaseWebAuthor : System.Web.UI.Control
+	{
+		public virtual bool Available
+		{
+			get { return true; }
 		}
 	}
 

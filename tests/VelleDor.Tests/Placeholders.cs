@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Web;
 using System.Web.UI;
+using System.Web.UI.HtmlControls;
 using Microsoft.ContentManagement.Publishing;
 
 namespace VelleDor.Tests
@@ -29,6 +31,31 @@ namespace VelleDor.Tests
 		{
 			Type type = typeof(Microsoft.ContentManagement.WebControls.BasePlaceholderControl).Assembly.GetType("Microsoft.ContentManagement.WebControls.PlaceholderControl" + kind + "EventArgs");
 			return Activator.CreateInstance(type, BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { CmsHttpContext.Current.Posting }, null);
+		}
+
+		/// <summary>A page with a server form holding the control, serving the current request.</summary>
+		public static Page OnPage(Control control)
+		{
+			Page page = new Page();
+			foreach (FieldInfo field in typeof(Page).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+			{
+				if (field.FieldType == typeof(HttpContext))
+				{
+					field.SetValue(page, HttpContext.Current);
+				}
+				else if (field.FieldType == typeof(HttpRequest))
+				{
+					field.SetValue(page, HttpContext.Current.Request);
+				}
+				else if (field.FieldType == typeof(HttpResponse))
+				{
+					field.SetValue(page, HttpContext.Current.Response);
+				}
+			}
+			HtmlForm form = new HtmlForm();
+			page.Controls.Add(form);
+			form.Controls.Add(control);
+			return page;
 		}
 
 		public static string Render(Control control)

@@ -16,6 +16,12 @@ namespace VelleDor.Tests
 
 		public static void Run(string page, string query, Action body)
 		{
+			Run(page, query, null, body);
+		}
+
+		/// <summary>As Run, a POST of the url-encoded form when form is given.</summary>
+		public static void Run(string page, string query, string form, Action body)
+		{
 			if (host == null)
 			{
 				// ASP.NET loads the application's assemblies from its bin folder only
@@ -30,13 +36,13 @@ namespace VelleDor.Tests
 				}
 				host = (WebHost)ApplicationHost.CreateApplicationHost(typeof(WebHost), "/", AppDomain.CurrentDomain.BaseDirectory);
 			}
-			host.Execute(page, query, body);
+			host.Execute(page, query, form, body);
 		}
 
-		public void Execute(string page, string query, Action body)
+		public void Execute(string page, string query, string form, Action body)
 		{
 			StringWriter output = new StringWriter();
-			HttpContext.Current = new HttpContext(new SimpleWorkerRequest(page, query, output));
+			HttpContext.Current = new HttpContext(form == null ? new SimpleWorkerRequest(page, query, output) : new PostRequest(page, query, form, output));
 			try
 			{
 				body();
@@ -49,6 +55,45 @@ namespace VelleDor.Tests
 			finally
 			{
 				HttpContext.Current = null;
+			}
+		}
+
+		private class PostRequest : SimpleWorkerRequest
+		{
+			private readonly byte[] body;
+
+			public PostRequest(string page, string query, string form, TextWriter output) : base(page, query, output)
+			{
+				body = System.Text.Encoding.UTF8.GetBytes(form);
+			}
+
+			public override string GetHttpVerbName()
+			{
+				return "POST";
+			}
+
+			public override string GetKnownRequestHeader(int index)
+			{
+				if (index == HeaderContentType)
+				{
+					return "application/x-www-form-urlencoded";
+				}
+				return index == HeaderContentLength ? body.Length.ToString() : base.GetKnownRequestHeader(index);
+			}
+
+			public override byte[] GetPreloadedEntityBody()
+			{
+				return body;
+			}
+
+			public override int GetPreloadedEntityBodyLength()
+			{
+				return body.Length;
+			}
+
+			public override bool IsEntireEntityBodyIsPreloaded()
+			{
+				return true;
 			}
 		}
 
