@@ -7,7 +7,6 @@ using System.Web.UI.Design;
 using System.Web.UI.WebControls;
 using Microsoft.ContentManagement.Publishing;
 using Microsoft.ContentManagement.WebControls;
-using Microsoft.ContentManagement.WebControls.Design;
 using Microsoft.ContentManagement.Publishing.Extensions.Placeholders;
 using System.Xml;
 using System.Xml.XPath;
@@ -17,7 +16,6 @@ using System.Web;
 using System.Collections;
 using System.Text;
 using braveno.ComponentModel.LicenseProvider;
-using braveno.ComponentModel.LicenseProvider.MSIBLicenseValidator;
 using System.Windows.Forms.Design;
 using System.Windows.Forms;
 
@@ -401,6 +399,8 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
             ListSelect.CssPanel = this.CssPanel;
             ListSelect.CssAvailableList = this.CssAvailableList;
             ListSelect.CssTitle = this.CssTitle;
+            ListSelect.SelectFromMode = this.SelectFromMode;
+            ListSelect.SelectToMode = this.SelectToMode;
 
             affinityEdit = new AffinityEditor();
             affinityEdit.ID = "affinityEdit";

@@ -7,7 +7,6 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 	using System.Resources;
 	using System.Text;
 	using System.Xml;
-	using VelleDor.Licensing;
 	using System.ComponentModel.Design;
 	using System.ComponentModel;
 

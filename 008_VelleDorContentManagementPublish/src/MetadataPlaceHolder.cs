@@ -9,7 +9,6 @@ using System.Diagnostics;
 using System.ComponentModel;
 using System.Web.UI.WebControls;
 using Microsoft.ContentManagement.WebControls;
-using Microsoft.ContentManagement.WebControls.Design;
 using Microsoft.ContentManagement.Publishing;
 using Microsoft.ContentManagement.Publishing.Extensions.Placeholders;
 
@@ -657,7 +656,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 						// whereas the control IDs were encoded. A field whose name changes under
 						// encoding is therefore never posted under this key and is left out of the
 						// saved XML.
-						string formfieldname = this.ID + ":AuthoringModeControlsContainer:" + elementDut.Attributes.GetNamedItem("name").Value;
+						string formfieldname = this.ID + IdSeparator + "AuthoringModeControlsContainer" + IdSeparator + elementDut.Attributes.GetNamedItem("name").Value;
 						// Fields absent from the posted form are omitted entirely rather than
 						// saved as empty. A ListBox with nothing selected posts nothing, so its
 						// value is dropped and it is never checked as mandatory.

@@ -124,6 +124,14 @@ namespace Microsoft.ContentManagement.WebControls
 		{
 		}
 
+		private bool presentationCreated;
+
+		/// <summary>Whether the presentation controls were created (not the authoring ones).</summary>
+		protected bool PresentationChildControlsAreAvailable
+		{
+			get { return presentationCreated; }
+		}
+
 		protected override void CreateChildControls()
 		{
 			BaseModeContainer container = new BaseModeContainer();
@@ -138,7 +146,16 @@ namespace Microsoft.ContentManagement.WebControls
 				container.ID = PresentationContainerID;
 				Controls.Add(container);
 				CreatePresentationChildControls(container);
+				presentationCreated = true;
 			}
+		}
+
+		/// <summary>The control's output, wrapped in a span.</summary>
+		protected override void Render(HtmlTextWriter writer)
+		{
+			writer.Write("<span id=\"" + ClientID + "\">");
+			base.Render(writer);
+			writer.Write("</span>");
 		}
 
 		protected override void OnLoad(EventArgs e)

@@ -26,6 +26,11 @@ namespace VelleDor.Tests
 			}
 		}
 
+		public static object Field(object owner, string name)
+		{
+			return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+		}
+
 		/// <summary>Event arguments of the named kind for the current posting.</summary>
 		public static object Args(string kind)
 		{
