@@ -114,11 +114,13 @@ namespace Microsoft.ContentManagement.Publishing
 
 		public DateTime StartDate
 		{
-			get
-			{
-				string date = Element.GetAttribute("startDate");
-				return date.Length == 0 ? DateTime.MinValue : XmlConvert.ToDateTime(date, XmlDateTimeSerializationMode.Local);
-			}
+			get { return Date("startDate", DateTime.MinValue); }
+		}
+
+		internal DateTime Date(string name, DateTime missing)
+		{
+			string date = Element.GetAttribute(name);
+			return date.Length == 0 ? missing : XmlConvert.ToDateTime(date, XmlDateTimeSerializationMode.Local);
 		}
 	}
 
@@ -282,6 +284,16 @@ namespace Microsoft.ContentManagement.Publishing
 		public Template Template
 		{
 			get { return (Template)Repository.Wrap(Repository.FindByGuid(Element.GetAttribute("template"))); }
+		}
+
+		public DateTime ExpiryDate
+		{
+			get { return Date("expiryDate", DateTime.MaxValue); }
+		}
+
+		public DateTime RevisionDate
+		{
+			get { return Date("revisionDate", StartDate); }
 		}
 
 		public PostingState State

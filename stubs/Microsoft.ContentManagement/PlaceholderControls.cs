@@ -74,6 +74,12 @@ namespace Microsoft.ContentManagement.WebControls
 		}
 	}
 
+	/// <summary>The error codes of the Web Author's error events.</summary>
+	public class ErrorModeContainer
+	{
+		public const string FailedSavePlaceholder = "FailedSavePlaceholder";
+	}
+
 	/// <summary>The container of a placeholder control's authoring or presentation controls.</summary>
 	public class BaseModeContainer : Control, INamingContainer
 	{

@@ -42,6 +42,8 @@ namespace VelleDor.Tests
 		public static Page OnPage(Control control)
 		{
 			Page page = new Page();
+			// there was no earlier response whose controls the post could be checked against
+			page.EnableEventValidation = false;
 			foreach (FieldInfo field in typeof(Page).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
 			{
 				if (field.FieldType == typeof(HttpContext))
@@ -61,6 +63,20 @@ namespace VelleDor.Tests
 			page.Controls.Add(form);
 			form.Controls.Add(control);
 			return page;
+		}
+
+		/// <summary>Loads the posted form into the controls, as the page does before Load.</summary>
+		public static void Post(Control parent)
+		{
+			foreach (Control child in parent.Controls)
+			{
+				IPostBackDataHandler handler = child as IPostBackDataHandler;
+				if (handler != null)
+				{
+					handler.LoadPostData(child.UniqueID, HttpContext.Current.Request.Form);
+				}
+				Post(child);
+			}
 		}
 
 		public static string Render(Control control)

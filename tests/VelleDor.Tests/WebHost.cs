@@ -78,6 +78,10 @@ namespace VelleDor.Tests
 				{
 					return "application/x-www-form-urlencoded";
 				}
+				if (index == HeaderAcceptLanguage)
+				{
+					return "en-GB";
+				}
 				return index == HeaderContentLength ? body.Length.ToString() : base.GetKnownRequestHeader(index);
 			}
 

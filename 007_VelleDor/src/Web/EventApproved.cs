@@ -6,15 +6,10 @@ using System.Web.Caching;
 using System.ComponentModel;
 using System.Drawing.Imaging;
 using Microsoft.ContentManagement.Publishing;
-using Microsoft.ContentManagement.Common;
 using Microsoft.ContentManagement.Publishing.Events;
 using Microsoft.ContentManagement.Publishing.Extensions.Placeholders;
-using Microsoft.ContentManagement.Publishing.Extensions.ResourceGallery;
-using Microsoft.ContentManagement.Publishing.Extensions.ResourceManagement;
 using Microsoft.ContentManagement.WebControls;
-using Microsoft.ContentManagement.WebControls.Design;
 using System.Web.UI;
-using VelleDor.Licensing;
 using System.Data.SqlClient;
 
 namespace VelleDor.Web

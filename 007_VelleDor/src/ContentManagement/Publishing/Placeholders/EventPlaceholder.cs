@@ -8,7 +8,6 @@ using System.Xml;
 using Microsoft.ContentManagement.Publishing;
 using Microsoft.ContentManagement.Publishing.Extensions.Placeholders;
 using Microsoft.ContentManagement.WebControls;
-using Microsoft.ContentManagement.WebControls.Design;
 using braveno.ComponentModel.LicenseProvider;
 
 namespace VelleDor.ContentManagement.Publishing.Placeholders
@@ -396,9 +395,10 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
                 // The initial dates are today and tomorrow, which passes the start-before-end
                 // check.
                 this.tbAuthEventStartText.Text = DateTime.Now.ToShortDateString();
-                // The date box is read-only, so it changes only through the calendar pop-up. That
-                // keeps the text in the short date format that the save step parses.
-                this.tbAuthEventStartText.ReadOnly = true;
+                // The date box is read-only in the browser, so it changes only through the calendar
+                // pop-up. That keeps the text in the short date format that the save step parses.
+                // The attribute, not ReadOnly, so that the posted date still reaches the save.
+                this.tbAuthEventStartText.Attributes["readonly"] = "readonly";
                 oTcAuthEventStartDateText.Controls.Add(tbAuthEventStartText);
 
 
@@ -514,7 +514,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
                 this.tbAuthEventEndText = new TextBox();
                 this.tbAuthEventEndText.ID = "tbAuthEventEndTextDay";
                 this.tbAuthEventEndText.Width = 100;
-                this.tbAuthEventEndText.ReadOnly = true;
+                this.tbAuthEventEndText.Attributes["readonly"] = "readonly";
                 this.tbAuthEventEndText.Text = DateTime.Now.AddDays(1).ToShortDateString();
                 oTcAuthEventEndDateText.Controls.Add(tbAuthEventEndText);
 
@@ -844,9 +844,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
                 oTrPresEventStartDate.Controls.Add(oTcPresEventStartDateText);
 
                 this.ltPresEventStartDateText = new Literal();
-				// This id matches the one given to the start-time literal below. Both are added
-				// under the same table, and their ids are as written.
-				this.ltPresEventStartDateText.ID = "ltPresEventStartTimeText";
+				this.ltPresEventStartDateText.ID = "ltPresEventStartDateText";
                 this.ltPresEventStartDateText.Text = "<b>STARTDATE</b>";
                 oTcPresEventStartDateText.Controls.Add(ltPresEventStartDateText);
 				#endregion

@@ -1,0 +1,147 @@
+using System;
+using System.Data;
+using System.Reflection;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using Microsoft.ContentManagement.Publishing;
+using Microsoft.ContentManagement.Publishing.Extensions.Placeholders;
+using Microsoft.ContentManagement.WebControls;
+using VelleDor.ContentManagement.Publishing.Placeholders;
+using VelleDor.ContentManagement.Publishing.ServerControl;
+using VelleDor.Web;
+using Xunit;
+using static VelleDor.Tests.Placeholders;
+
+namespace VelleDor.Tests
+{
+	public class EventTests
+	{
+		private const string Fair = "NRNODEGUID=9A2F3C10-1B44-4D6E-8C0A-000000000051";
+
+		private static string Form(string start, string end)
+		{
+			string field = "&event%24AuthoringModeControlsContainer%24";
+			return "x=1" + field + "tbAuthEventTitleText=Book+sale" + field + "tbAuthEventStartText=" + start
+				+ field + "lbAuthEventStartTextHour=09" + field + "lbAuthEventStartTextMinute=2"
+				+ field + "tbAuthEventEndTextDay=" + end + field + "lbAuthEventEndTextHour=12" + field + "lbAuthEventEndTextMinute=0"
+				+ field + "tbAuthEventLocationText=Library" + field + "tbAuthEventCategoryText=Books" + field + "tbAuthEventDescriptionText=Old+books";
+		}
+
+		private static EventPlaceHolder Event()
+		{
+			EventPlaceHolder placeholder = new EventPlaceHolder();
+			placeholder.ID = "event";
+			placeholder.PlaceholderToBind = "Event";
+			placeholder.CalendarPopUp = "/Calendar.aspx";
+			OnPage(placeholder);
+			Call(placeholder, "EnsureChildControls");
+			return placeholder;
+		}
+
+		[Fact]
+		public void AuthoringSavesThePostedEventAndReeditShowsIt()
+		{
+			WebHost.Run("Templates/Event.aspx", Fair + "&WBCMODE=AuthoringReedit", Form("2026-08-01", "2026-08-02"), () =>
+			{
+				XmlPlaceholder stored = (XmlPlaceholder)CmsHttpContext.Current.Posting.Placeholders["Event"];
+				string original = stored.XmlAsString;
+				EventPlaceHolder placeholder = Event();
+				Post(placeholder);
+				PlaceholderControlSavingEventArgs saving = (PlaceholderControlSavingEventArgs)Args("Saving");
+				Call(placeholder, "OnSavingContent", saving);
+				Assert.False(saving.Cancel);
+				Call(placeholder, "SavePlaceholderContent", Args("Save"));
+				Assert.Contains("<Title>Book sale</Title><StartDay>1</StartDay><StartMonth>8</StartMonth><StartYear>2026</StartYear><StartHour>9</StartHour><StartMinute>30</StartMinute>", stored.XmlAsString);
+
+				EventPlaceHolder reedit = Event();
+				Call(reedit, "LoadPlaceholderContentForAuthoring", Args(""));
+				Assert.Equal("Book sale", ((TextBox)Find(reedit, "tbAuthEventTitleText")).Text);
+				Assert.Equal(new DateTime(2026, 8, 2).ToShortDateString(), ((TextBox)Find(reedit, "tbAuthEventEndTextDay")).Text);
+				Assert.Equal("12", ((ListBox)Find(reedit, "lbAuthEventEndTextHour")).SelectedValue);
+				Assert.Equal("readonly", ((TextBox)Find(reedit, "tbAuthEventStartText")).Attributes["readonly"]);
+				stored.XmlAsString = original;
+			});
+		}
+
+		[Fact]
+		public void EndBeforeStartCancelsTheSave()
+		{
+			WebHost.Run("Templates/Event.aspx", Fair + "&WBCMODE=AuthoringReedit", Form("2026-08-02", "2026-08-01"), () =>
+			{
+				EventPlaceHolder placeholder = Event();
+				Post(placeholder);
+				PlaceholderControlSavingEventArgs saving = (PlaceholderControlSavingEventArgs)Args("Saving");
+				Call(placeholder, "OnSavingContent", saving);
+				Assert.True(saving.Cancel);
+			});
+		}
+
+		[Fact]
+		public void PresentationShowsTheStoredEvent()
+		{
+			WebHost.Run("Templates/Event.aspx", Fair, () =>
+			{
+				EventPlaceHolder placeholder = Event();
+				Call(placeholder, "LoadPlaceholderContentForPresentation", Args(""));
+				Assert.Equal("Summer fair", placeholder.EventTitle);
+				Assert.Equal(new DateTime(2026, 7, 4, 16, 30, 0), placeholder.EndDate);
+				Assert.Equal(new DateTime(2026, 7, 4).ToShortDateString(), ((Literal)Find(placeholder, "ltPresEventStartDateText")).Text);
+				string html = Render(placeholder);
+				Assert.Contains("Stalls &amp; music", html);
+				Assert.Contains("The park", html);
+			});
+		}
+
+		[Fact]
+		public void ApprovalWritesTheEventThatTheListShows()
+		{
+			WebHost.Run("Templates/Page.aspx", Fair, "cmsAction=Approve", () =>
+			{
+				new EventApproved().Init(new HttpApplication());
+				Page page = OnPage(new Literal());
+				typeof(CmsConsoleModule).GetMethod("Page_LoadComplete", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { page, EventArgs.Empty });
+
+				EventServerControl events = new EventServerControl();
+				events.m_EventCategory = "Community";
+				DataTable rows = events.GetEventList().Tables["Events"];
+				Assert.Equal(1, rows.Rows.Count);
+				Assert.Equal("Summer fair", rows.Rows[0]["Title"]);
+				Assert.Equal("The park", rows.Rows[0]["Location"]);
+				Assert.Equal("/Templates/Event.aspx?NRNODEGUID=%7b9A2F3C10-1B44-4D6E-8C0A-000000000051%7d", rows.Rows[0]["CMS_URL"]);
+
+				events.m_EventStartDate = new DateTime(2026, 7, 5);
+				Assert.Equal(0, events.GetEventList().Tables["Events"].Rows.Count);
+				events.m_EventStartDate = new DateTime(2026, 7, 4, 12, 0, 0);
+				events.m_EventEndDate = new DateTime(2026, 7, 31);
+				Assert.Equal(1, events.GetEventList().Tables["Events"].Rows.Count);
+			});
+		}
+
+
+		[Fact]
+		public void TheListShowsTheEventsOfTheNextMonth()
+		{
+			WebHost.Run("Templates/Page.aspx", "NRNODEGUID=9A2F3C10-1B44-4D6E-8C0A-000000000052", "cmsAction=Approve", () =>
+			{
+				DateTime soon = DateTime.Today.AddDays(7);
+				XmlPlaceholder stored = (XmlPlaceholder)CmsHttpContext.Current.Posting.Placeholders["Event"];
+				stored.XmlAsString = "<VelleDorEventPlaceHolderData><Title>Book sale</Title><StartDay>" + soon.Day + "</StartDay><StartMonth>" + soon.Month
+					+ "</StartMonth><StartYear>" + soon.Year + "</StartYear><StartHour>9</StartHour><StartMinute>0</StartMinute><StartSecond>0</StartSecond><EndDay>"
+					+ soon.Day + "</EndDay><EndMonth>" + soon.Month + "</EndMonth><EndYear>" + soon.Year
+					+ "</EndYear><EndHour>12</EndHour><EndMinute>0</EndMinute><EndSecond>0</EndSecond><Location>Library</Location><Category>Books</Category><Description /></VelleDorEventPlaceHolderData>";
+				new EventApproved().Init(new HttpApplication());
+				Page page = OnPage(new Literal());
+				typeof(CmsConsoleModule).GetMethod("Page_LoadComplete", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { page, EventArgs.Empty });
+
+				EventServerControl events = new EventServerControl();
+				OnPage(events);
+				Call(events, "EnsureChildControls");
+				string html = Render(events);
+				Assert.Contains("<a href=\"/Templates/Event.aspx?NRNODEGUID=%7b9A2F3C10-1B44-4D6E-8C0A-000000000052%7d\">Book sale</a>", html);
+				Assert.Contains(soon.ToShortDateString(), html);
+				Assert.DoesNotContain("Summer fair", html);
+			});
+		}
+	}
+}
