@@ -44,6 +44,12 @@ namespace Microsoft.ContentManagement.Publishing
 			get { return mode; }
 		}
 
+		/// <summary>The signed-in user, or null.</summary>
+		public User User
+		{
+			get { return User.Current; }
+		}
+
 		public bool UserCanAuthor
 		{
 			get { return User.Current != null && User.Current.CanAuthor; }
@@ -167,7 +173,7 @@ namespace Microsoft.ContentManagement.Publishing
 	/// In a web request the user is the request's signed-in user, else the one named by
 	/// appSettings "CmsUser" (the site's Windows sign-in); in a program, the one authenticated.
 	/// </summary>
-	internal class User
+	public class User
 	{
 		[ThreadStatic]
 		internal static User Signed;
@@ -193,6 +199,12 @@ namespace Microsoft.ContentManagement.Publishing
 				XmlElement user = logon == null ? null : Repository.FindUser(logon.StartsWith("WINNT://") ? logon : "WINNT://" + logon.Replace('\\', '/'));
 				return user == null ? null : new User(user);
 			}
+		}
+
+		/// <summary>The logon, WINNT://DOMAIN/name.</summary>
+		public string ServerAccountName
+		{
+			get { return element.GetAttribute("logon"); }
 		}
 
 		private bool Has(string right)

@@ -69,6 +69,36 @@ namespace Microsoft.ContentManagement.Publishing.Events
 		}
 	}
 
+	public class PropertyChangingEventArgs : ChangingEventArgs
+	{
+		private readonly string propertyName;
+
+		internal PropertyChangingEventArgs(object target, PublishingAction action, CmsContext context, string propertyName) : base(target, action, context)
+		{
+			this.propertyName = propertyName;
+		}
+
+		public string PropertyName
+		{
+			get { return propertyName; }
+		}
+	}
+
+	public class PropertyChangedEventArgs : ChangedEventArgs
+	{
+		private readonly string propertyName;
+
+		internal PropertyChangedEventArgs(object target, PublishingAction action, CmsContext context, string propertyName) : base(target, action, context)
+		{
+			this.propertyName = propertyName;
+		}
+
+		public string PropertyName
+		{
+			get { return propertyName; }
+		}
+	}
+
 	public delegate void ChangingEventHandler(object sender, ChangingEventArgs e);
 	public delegate void ChangedEventHandler(object sender, ChangedEventArgs e);
 

@@ -72,9 +72,14 @@ namespace Microsoft.ContentManagement.Publishing
 			}
 		}
 
-		public virtual HierarchyItem Parent
+		public HierarchyItem Parent
 		{
-			get { return Repository.Wrap(Element.ParentNode as XmlElement); }
+			get { return Repository.Wrap(ParentElement); }
+		}
+
+		internal virtual XmlElement ParentElement
+		{
+			get { return Element.ParentNode as XmlElement; }
 		}
 
 		internal ArrayList Children(string kind)
@@ -95,6 +100,16 @@ namespace Microsoft.ContentManagement.Publishing
 	{
 		internal ChannelItem(XmlElement element) : base(element)
 		{
+		}
+
+		public new Channel Parent
+		{
+			get { return base.Parent as Channel; }
+		}
+
+		public CustomPropertyCollection CustomProperties
+		{
+			get { return new CustomPropertyCollection(Element); }
 		}
 
 		public abstract string Url
@@ -150,11 +165,6 @@ namespace Microsoft.ContentManagement.Publishing
 		public bool CanCreatePostings
 		{
 			get { return User.Current != null && User.Current.CanAuthor; }
-		}
-
-		public CustomPropertyCollection CustomProperties
-		{
-			get { return new CustomPropertyCollection(Element); }
 		}
 
 		/// <summary>The channel's default posting's URL, else its path as a folder.</summary>
@@ -231,9 +241,9 @@ namespace Microsoft.ContentManagement.Publishing
 			return posting;
 		}
 
-		public override HierarchyItem Parent
+		internal override XmlElement ParentElement
 		{
-			get { return NewIn != null ? NewIn : base.Parent; }
+			get { return NewIn != null ? NewIn.Element : base.ParentElement; }
 		}
 
 		/// <summary>The placeholders the template defines, with this posting's content.</summary>
@@ -376,6 +386,42 @@ namespace Microsoft.ContentManagement.Publishing
 		internal ResourceGallery(XmlElement element) : base(element)
 		{
 		}
+
+		public ResourceCollection Resources
+		{
+			get { return new ResourceCollection(Children("resource")); }
+		}
+	}
+
+	public class ResourceCollection : IEnumerable
+	{
+		private readonly ArrayList list;
+
+		internal ResourceCollection(ArrayList list)
+		{
+			this.list = list;
+		}
+
+		/// <summary>The resource of that name, or null.</summary>
+		public Resource this[string name]
+		{
+			get
+			{
+				foreach (Resource resource in list)
+				{
+					if (string.Compare(resource.Name, name, true) == 0)
+					{
+						return resource;
+					}
+				}
+				return null;
+			}
+		}
+
+		public IEnumerator GetEnumerator()
+		{
+			return list.GetEnumerator();
+		}
 	}
 
 	public class Resource : HierarchyItem
@@ -423,6 +469,22 @@ namespace Microsoft.ContentManagement.Publishing
 				{
 					list.Add(new CustomProperty((XmlElement)child));
 				}
+			}
+		}
+
+		/// <summary>The property of that name, or null.</summary>
+		public CustomProperty this[string name]
+		{
+			get
+			{
+				foreach (CustomProperty property in list)
+				{
+					if (property.Name == name)
+					{
+						return property;
+					}
+				}
+				return null;
 			}
 		}
 

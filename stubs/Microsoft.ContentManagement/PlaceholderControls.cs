@@ -9,6 +9,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.ContentManagement.Publishing;
 using Microsoft.ContentManagement.Publishing.Events;
+using Microsoft.ContentManagement.Publishing.Extensions.Placeholders;
 
 namespace Microsoft.ContentManagement.WebControls
 {
@@ -216,6 +217,120 @@ namespace Microsoft.ContentManagement.WebControls
 				FindAll(child, found);
 			}
 			return found;
+		}
+	}
+
+	/// <summary>Edits an Html placeholder in a text area, and shows its HTML.</summary>
+	public class HtmlPlaceholderControl : BasePlaceholderControl
+	{
+		private TextBox editor;
+		private Literal display;
+		private Unit editControlHeight = Unit.Empty;
+		private Unit editControlWidth = Unit.Empty;
+
+		public Unit EditControlHeight
+		{
+			get { return editControlHeight; }
+			set { editControlHeight = value; }
+		}
+
+		public Unit EditControlWidth
+		{
+			get { return editControlWidth; }
+			set { editControlWidth = value; }
+		}
+
+		/// <summary>The HTML being edited or shown.</summary>
+		public string Html
+		{
+			get
+			{
+				EnsureChildControls();
+				return editor != null ? editor.Text : display.Text;
+			}
+		}
+
+		protected override void CreateAuthoringChildControls(BaseModeContainer authoringContainer)
+		{
+			editor = new TextBox();
+			editor.ID = "HtmlEditor";
+			editor.TextMode = TextBoxMode.MultiLine;
+			editor.Height = editControlHeight;
+			editor.Width = editControlWidth;
+			authoringContainer.Controls.Add(editor);
+		}
+
+		protected override void CreatePresentationChildControls(BaseModeContainer presentationContainer)
+		{
+			display = new Literal();
+			presentationContainer.Controls.Add(display);
+		}
+
+		protected override void LoadPlaceholderContentForAuthoring(PlaceholderControlEventArgs e)
+		{
+			EnsureChildControls();
+			editor.Text = ((HtmlPlaceholder)BoundPlaceholder).Html;
+		}
+
+		protected override void LoadPlaceholderContentForPresentation(PlaceholderControlEventArgs e)
+		{
+			EnsureChildControls();
+			display.Text = ((HtmlPlaceholder)BoundPlaceholder).Html;
+		}
+
+		protected override void SavePlaceholderContent(PlaceholderControlSaveEventArgs e)
+		{
+			EnsureChildControls();
+			((HtmlPlaceholder)BoundPlaceholder).Html = editor.Text;
+		}
+	}
+
+	/// <summary>Edits an Image placeholder's source and alternate text, and shows the image.</summary>
+	public class SingleImagePlaceholderControl : BasePlaceholderControl
+	{
+		private TextBox source;
+		private TextBox alternate;
+		private Image display;
+
+		protected override void CreateAuthoringChildControls(BaseModeContainer authoringContainer)
+		{
+			source = new TextBox();
+			source.ID = "ImageSrc";
+			alternate = new TextBox();
+			alternate.ID = "ImageAlt";
+			authoringContainer.Controls.Add(source);
+			authoringContainer.Controls.Add(alternate);
+		}
+
+		protected override void CreatePresentationChildControls(BaseModeContainer presentationContainer)
+		{
+			display = new Image();
+			presentationContainer.Controls.Add(display);
+		}
+
+		protected override void LoadPlaceholderContentForAuthoring(PlaceholderControlEventArgs e)
+		{
+			EnsureChildControls();
+			ImagePlaceholder image = (ImagePlaceholder)BoundPlaceholder;
+			source.Text = image.Src;
+			alternate.Text = image.Alt;
+		}
+
+		protected override void LoadPlaceholderContentForPresentation(PlaceholderControlEventArgs e)
+		{
+			EnsureChildControls();
+			ImagePlaceholder image = (ImagePlaceholder)BoundPlaceholder;
+			display.ImageUrl = image.Src;
+			display.AlternateText = image.Alt;
+			display.Visible = image.Src.Length > 0;
+		}
+
+		protected override void SavePlaceholderContent(PlaceholderControlSaveEventArgs e)
+		{
+			EnsureChildControls();
+			ImagePlaceholder image = (ImagePlaceholder)BoundPlaceholder;
+			image.Src = source.Text;
+			image.Alt = alternate.Text;
 		}
 	}
 

@@ -19,13 +19,10 @@ using System.Security.Principal;
 using System.Drawing.Design;
 
 //CMS
-using Microsoft.ContentManagement.Common;
-using Microsoft.ContentManagement.Framework;
 using Microsoft.ContentManagement.Publishing;
 using Microsoft.ContentManagement.WebControls;
 using braveno.ComponentModel.LicenseProvider;
 using VelleDor.Utilities;
-using Microsoft.ContentManagement.WebControls.ConsoleControls;
 
 
 namespace VelleDor.ContentManagement.WebControls.ConsoleControls

@@ -12,11 +12,7 @@ using braveno.ComponentModel.LicenseProvider;
 using VelleDor.Utilities;
 using VelleDor.Utils;
 using System.Drawing.Design;
-using Microsoft.ContentManagement.Common;
-using Microsoft.ContentManagement.Framework;
 using Microsoft.ContentManagement.Publishing;
-using Microsoft.ContentManagement.Publishing.Conditions;
-using Microsoft.ContentManagement.Publishing.Security;
 
 
 namespace VelleDor.Web.UI.WebControls

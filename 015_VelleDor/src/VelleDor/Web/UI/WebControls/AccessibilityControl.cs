@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using VelleDor.Utils;
 using braveno.ComponentModel.LicenseProvider;
-using braveno.ComponentModel.LicenseProvider.VELSAVOLicenseValidator;
 
 namespace VelleDor.Web.UI.WebControls
 {
