@@ -281,7 +281,8 @@ namespace Microsoft.ContentManagement.WebControls
 		protected override void SavePlaceholderContent(PlaceholderControlSaveEventArgs e)
 		{
 			EnsureChildControls();
-			((HtmlPlaceholder)BoundPlaceholder).Html = editor.Text;
+			// the text area may be posted back with the indentation it was rendered with
+			((HtmlPlaceholder)BoundPlaceholder).Html = editor.Text.Trim();
 		}
 	}
 

@@ -238,6 +238,11 @@ namespace System.Data.SqlClient
 			return new SqlDataReader(Build().ExecuteReader());
 		}
 
+		public SqlDataReader ExecuteReader(CommandBehavior behavior)
+		{
+			return new SqlDataReader(Build().ExecuteReader(behavior));
+		}
+
 		/// <summary>The rows of the result, each an XML fragment, read as one.</summary>
 		public XmlReader ExecuteXmlReader()
 		{

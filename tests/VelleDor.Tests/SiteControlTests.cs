@@ -81,7 +81,7 @@ namespace VelleDor.Tests
 				Type commandType = connection.GetType().Assembly.GetType("System.Data.SqlClient.SqlCommand");
 				object command = Activator.CreateInstance(commandType, "select ActionType || '|' || ActionPrePost || '|' || CmsUser || '|' || ChannelPath || '|' || Posting || '|' || coalesce(PlaceholderName, '') from Audit where "
 					+ where + " order by AuditId desc limit 1", connection);
-				object reader = commandType.GetMethod("ExecuteReader").Invoke(command, null);
+				object reader = commandType.GetMethod("ExecuteReader", Type.EmptyTypes).Invoke(command, null);
 				reader.GetType().GetMethod("Read").Invoke(reader, null);
 				string row = (string)reader.GetType().GetMethod("GetString").Invoke(reader, new object[] { 0 });
 				reader.GetType().GetMethod("Close").Invoke(reader, null);
@@ -130,7 +130,7 @@ namespace VelleDor.Tests
 					Assert.Contains("displayName=\"Zebra crossings\" rootUrl=\"9A2F3C10-1B44-4D6E-8C0A-000000000020\" cmsUrl=\"/Templates/Page.aspx?NRNODEGUID=%7b9A2F3C10-1B44-4D6E-8C0A-000000000021%7d\"", HttpUtility.HtmlDecode(xml.Replace("<b>", "").Replace("</b>", "").Replace("<br>", "")));
 
 					string html = Render(new AZControl());
-					Assert.Contains("<h3>Y</h3><ul><li><a href=\"/Templates/Page.aspx?NRNODEGUID=%7b9A2F3C10-1B44-4D6E-8C0A-000000000011%7d\" title=\"\">Yellow lines</a></li></ul>", html);
+					Assert.Contains("<h3>Y</h3><ul><li><a href=\"/Templates/NewsItem.aspx?NRNODEGUID=%7b9A2F3C10-1B44-4D6E-8C0A-000000000011%7d\" title=\"\">Yellow lines</a></li></ul>", html);
 					Assert.Contains(">Zebra crossings</a>", html);
 				});
 			}

@@ -3,7 +3,7 @@ using System.Configuration;
 
 namespace dalbeDor.Generic.Utils
 {
-    internal class ConfigurationUtil
+    internal partial class ConfigurationUtil
     {
         internal static string GetConfiguration(string configName)
         {
@@ -14,14 +14,14 @@ namespace dalbeDor.Generic.Utils
                 // just returns null.
                 if (objValue == null && configName == "NewsDb")
                 {
-                    throw new VelleDor.Web.UI.WebControls.NewsConfigException(
+                    throw new VelleDor.Web.UI.NewsConfigException(
                         "GetConfiguration(NewsDb)",
                         "Connection string error - 'NewsDb' element is missing or invalid in the web.config file.");
                 }
 
                 return objValue;
             }
-            catch (VelleDor.Web.UI.WebControls.NewsConfigException cfgException)
+            catch (VelleDor.Web.UI.NewsConfigException cfgException)
             {
                 throw cfgException;
             }

@@ -5,7 +5,7 @@ using System.Web.UI.HtmlControls;
 
 namespace dalbeDor.Generic.Utils
 {
-	internal class dalbeDorUtil
+	internal partial class dalbeDorUtil
 	{
 		internal dalbeDorUtil()
 		{

@@ -1047,7 +1047,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 				return tbl;
 
             }
-            catch (VelleDor.Web.UI.WebControls.NewsConfigException ex)
+            catch (VelleDor.Web.UI.NewsConfigException ex)
             {
                 if(m_devMode == EnmMode.Debug)
                 {

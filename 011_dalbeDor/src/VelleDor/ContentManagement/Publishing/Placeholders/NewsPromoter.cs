@@ -12,7 +12,6 @@ using System.Drawing.Design;
 
 using Microsoft.ContentManagement.Publishing;
 using Microsoft.ContentManagement.WebControls;
-using Microsoft.ContentManagement.WebControls.Design;
 using Microsoft.ContentManagement.Publishing.Extensions.Placeholders;
 
 using braveno.ComponentModel.LicenseProvider;
@@ -20,7 +19,6 @@ using VelleDor;
 using VelleDor.Web.UI;
 using dalbeDor.CmsNews;
 using dalbeDor.CmsNews.NewsData;
-using dalbeDor.CmsUtilities;
 using dalbeDor.Generic.Utils;
 
 namespace VelleDor.ContentManagement.Publishing.Placeholders
