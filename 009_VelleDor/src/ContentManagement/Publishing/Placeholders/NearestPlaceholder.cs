@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 
 using Microsoft.ContentManagement.Publishing.Extensions.Placeholders;
 using Microsoft.ContentManagement.WebControls;
-using Microsoft.ContentManagement.WebControls.Design;
 using Microsoft.ContentManagement.Publishing;
 
 using braveno.ComponentModel.LicenseProvider;
