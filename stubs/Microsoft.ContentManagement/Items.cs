@@ -198,17 +198,7 @@ namespace Microsoft.ContentManagement.Publishing
 					item = item.Parent;
 					continue;
 				}
-				HierarchyItem next = null;
-				foreach (XmlNode child in item.Element.ChildNodes)
-				{
-					XmlElement element = child as XmlElement;
-					if (element != null && element.HasAttribute("guid") && string.Compare(element.GetAttribute("name"), name, true) == 0)
-					{
-						next = Repository.Wrap(element);
-						break;
-					}
-				}
-				item = next;
+				item = Repository.Wrap(Repository.FindChild(item.Element, name));
 			}
 			return item as ChannelItem;
 		}

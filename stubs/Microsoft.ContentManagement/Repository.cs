@@ -113,16 +113,7 @@ namespace Microsoft.ContentManagement.Publishing
 				{
 					continue;
 				}
-				XmlElement next = null;
-				foreach (XmlNode child in current.ChildNodes)
-				{
-					XmlElement element = child as XmlElement;
-					if (element != null && element.HasAttribute("guid") && string.Compare(element.GetAttribute("name"), name, true) == 0)
-					{
-						next = element;
-						break;
-					}
-				}
+				XmlElement next = FindChild(current, name);
 				if (next == null)
 				{
 					return null;
@@ -130,6 +121,20 @@ namespace Microsoft.ContentManagement.Publishing
 				current = next;
 			}
 			return current == Document.DocumentElement ? null : current;
+		}
+
+		/// <summary>The item of that name (any case) directly under parent, or null.</summary>
+		internal static XmlElement FindChild(XmlElement parent, string name)
+		{
+			foreach (XmlNode child in parent.ChildNodes)
+			{
+				XmlElement element = child as XmlElement;
+				if (element != null && element.HasAttribute("guid") && string.Compare(element.GetAttribute("name"), name, true) == 0)
+				{
+					return element;
+				}
+			}
+			return null;
 		}
 
 		internal static XmlElement CreateItem(XmlElement parent, string kind, string name)
