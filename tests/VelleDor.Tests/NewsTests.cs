@@ -187,6 +187,7 @@ namespace VelleDor.Tests
 		[Fact]
 		public void MissingNewsTypesFileIsReported()
 		{
+			Promote(Second, "general", "");
 			WebHost.Run("Templates/NewsFront.aspx", Front + "&WBCMODE=AuthoringReedit", () =>
 			{
 				NewsApprover approver = Approver(NewsApprover.EnmNavigationType.FrontPage);
