@@ -41,6 +41,20 @@ namespace VelleDor.Tests
 			return Regex.Match(html, Regex.Escape(page) + @"\?id=(\d+)"">" + name + "<").Groups[1].Value;
 		}
 
+		/// <summary>Picks a link on the area's form as pick.js does, then saves the link that the
+		/// form holds after the pick, and shows the area again.</summary>
+		private static string Relink(string id, string name, string field, string guid, string other)
+		{
+			string picked = Request("post.aspx?id=" + id, field + "=" + Uri.EscapeDataString(guid) + "&" + other + "=&serviceName=" + name + "&displayName=Roads");
+			string form = "cmdSubmit=Save&serviceName=" + name + "&displayName=Car+parks";
+			foreach (Match hidden in Regex.Matches(picked, "type=\"hidden\" name=\"(guid\\w+)\" value=\"([^\"]*)\""))
+			{
+				form += "&" + hidden.Groups[1].Value + "=" + Uri.EscapeDataString(hidden.Groups[2].Value);
+			}
+			Request("post.aspx?id=" + id, form);
+			return Request("post.aspx?id=" + id);
+		}
+
 		[Fact]
 		public void ServiceAreaIsAddedAfterARejectedSubmitEditedAndDeleted()
 		{
@@ -55,8 +69,9 @@ namespace VelleDor.Tests
 			string form = Request("post.aspx?id=" + id);
 			Assert.Contains("name=\"serviceName\" value=\"" + name + "\"", form);
 			Assert.Contains("Link: /Channels/services<", form);
-			Request("post.aspx?id=" + id, "cmdSubmit=Save&guidChannel=&guidPosting=%7B9A2F3C10-1B44-4D6E-8C0A-000000000021%7D&serviceName=" + name + "&displayName=Car+parks");
-			Assert.Contains("Link: /Channels/services/parking<", Request("post.aspx?id=" + id));
+			Assert.Contains("Link: /Channels/services/parking<", Relink(id, name, "guidPosting", "{9A2F3C10-1B44-4D6E-8C0A-000000000021}", "guidChannel"));
+			Assert.Contains("Link: /Channels/news/item1<", Relink(id, name, "guidPosting", "{9A2F3C10-1B44-4D6E-8C0A-000000000011}", "guidChannel"));
+			Assert.Contains("Link: /Channels/services<", Relink(id, name, "guidChannel", "{9A2F3C10-1B44-4D6E-8C0A-000000000020}", "guidPosting"));
 			Assert.Contains("<td>Car parks</td>", Request("section_maint.aspx"));
 
 			Assert.DoesNotContain(name, Request("section_maint.aspx", "areaId=" + id));
@@ -83,8 +98,12 @@ namespace VelleDor.Tests
 			Assert.Contains("Service area: Waste<", form);
 			Assert.Contains("Posting: /Channels/services/parking<", form);
 			Assert.Contains("name=\"altText\" value=\"Bin day\"", form);
+			string picked = Request("post_form.aspx?id=" + id, "areaId=" + areaId + "&guidPosting=%7B9A2F3C10-1B44-4D6E-8C0A-000000000011%7D&postName=" + name + "&displayName=Bin+collections&altText=");
+			Assert.Contains("name=\"displayName\" value=\"Bin collections\"", picked);
 			Request("post_form.aspx?id=" + id, "cmdSubmit=Save&areaId=" + areaId + "&guidPosting=%7B9A2F3C10-1B44-4D6E-8C0A-000000000011%7D&postName=" + name + "&displayName=Bin+collections&altText=");
-			Assert.Contains("Posting: /Channels/news/item1<", Request("post_form.aspx?id=" + id));
+			string saved = Request("post_form.aspx?id=" + id);
+			Assert.Contains("Posting: /Channels/news/item1<", saved);
+			Assert.Contains("name=\"displayName\" value=\"Bin collections\"", saved);
 
 			Assert.DoesNotContain(name, Request("post_maint.aspx", "postId=" + id));
 			Request("section_maint.aspx", "areaId=" + areaId);

@@ -10,9 +10,9 @@
       <p>Posting: <xsl:value-of select="//posting/path" />
         <input type="hidden" name="guidPosting" value="{//posting/guid}" />
         <a href="#" onclick="window.open('posting_list.aspx')">Pick a posting</a></p>
-      <p>Name <input name="postName" value="{(//formdata/postName[. != ''])[last()]}" /></p>
-      <p>Display name <input name="displayName" value="{(//formdata/displayName[. != ''])[last()]}" /></p>
-      <p>Alt text <input name="altText" value="{(//formdata/altText[. != ''])[last()]}" /></p>
+      <p>Name <input name="postName" value="{(//formdata/postName[. != ''])[1]}" /></p>
+      <p>Display name <input name="displayName" value="{(//formdata/displayName[. != ''])[1]}" /></p>
+      <p>Alt text <input name="altText" value="{(//formdata/altText[. != ''])[1]}" /></p>
       <input type="submit" name="cmdSubmit" value="Save" />
     </form>
   </xsl:template>
