@@ -80,13 +80,14 @@ namespace CMSConvLogConsole
 					int index = filename.LastIndexOf("\\");
 					// Splits at the last backslash: "c:\logs\ex*.log" gives sourceDirectory
 					// "c:\logs\" and sourceFilename "ex*.log". With no backslash, index is -1, so
-					// the directory part is empty and the whole argument is the pattern.
+					// the directory part is empty and the whole argument is the pattern in the
+					// current folder.
 					string sourceDirectory = filename.Substring(0, index+1);
 					string sourceFilename = filename.Substring(index+1);
 					// Process each file
 					try
 					{
-						DirectoryInfo info = new DirectoryInfo(sourceDirectory);			
+						DirectoryInfo info = new DirectoryInfo(sourceDirectory.Length > 0 ? sourceDirectory : ".");			
 						// The pattern may hold wildcards. If nothing matches, the loop never runs
 						// and the run still ends with return code 0.
 						foreach (FileInfo fi in info.GetFiles(sourceFilename))
@@ -96,6 +97,8 @@ namespace CMSConvLogConsole
 							cl.bConsole = true;
 							cl.ConvertFile(sourceDirectory + fi.Name, directory);
 						}
+						// A caught processing error leaves the return code at 2.
+						return_Code = 0;
 					}
 					catch (Exception e)
 					{
@@ -105,7 +108,6 @@ namespace CMSConvLogConsole
 						bShowUsage = true;
 						strErrorMessage = e.Message;
 					}
-					return_Code = 0;
 				}
 				else
 				{	// display usage

@@ -42,8 +42,11 @@ namespace MCMSUtils
 			}
 
 			int iLines = 0;
-			using (StreamReader reader = new StreamReader(strFile))
-			using (StreamWriter writer = new StreamWriter(strOutput, false, reader.CurrentEncoding))
+			// Code page 28591 maps every byte to one character and back, with no byte order mark,
+			// so bytes that are not UTF-8 (IIS writes such bytes) are kept as they were.
+			System.Text.Encoding latin1 = System.Text.Encoding.GetEncoding(28591);
+			using (StreamReader reader = new StreamReader(strFile, latin1, false))
+			using (StreamWriter writer = new StreamWriter(strOutput, false, latin1))
 			{
 				string strLine;
 				while ((strLine = reader.ReadLine()) != null)

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Text;
 using Xunit;
 
 namespace VelleDor.Tests
@@ -12,14 +13,16 @@ namespace VelleDor.Tests
 		private const string Resource = "9A2F3C10-1B44-4D6E-8C0A-000000000221";
 		private const string Unknown = "0F0F0F0F-1B44-4D6E-8C0A-000000000999";
 
+		/// <summary>Converts the log written byte for byte (a Latin-1 character is one byte) and
+		/// gives the output's bytes back the same way.</summary>
 		private static string Convert(string name, string log)
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "convlog-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(dir, "out"));
-			File.WriteAllText(Path.Combine(dir, name), log);
+			File.WriteAllBytes(Path.Combine(dir, name), Encoding.GetEncoding(28591).GetBytes(log));
 			MCMSUtils.convlog converter = new MCMSUtils.convlog();
 			converter.ConvertFile(Path.Combine(dir, name), Path.Combine(dir, "out"));
-			return File.ReadAllText(Path.Combine(dir, "out", name));
+			return Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(Path.Combine(dir, "out", name)));
 		}
 
 		[Fact]
@@ -27,28 +30,23 @@ namespace VelleDor.Tests
 		{
 			string log = "#Software: Microsoft Internet Information Services 5.0\n"
 				+ "#Fields: date time c-ip cs-method cs-uri-stem cs-uri-query sc-status cs(Referer)\n"
-				+ "2003-01-01 10:00:00 10.0.0.1 GET /NR/exeres/" + Posting + ".htm - 200 http://x/NR/exeres/" + Posting + ".htm\n"
+				+ "2003-01-01 10:00:00 10.0.0.1 GET /NR/exeres/" + Posting + ".htm q=m\u00fcll 200 http://x/NR/exeres/" + Posting + ".htm\n"
 				+ "2003-01-01 10:00:01 10.0.0.1 GET /NR/exeres/{" + Channel + "}.htm - 200 -\n"
 				+ "2003-01-01 10:00:02 10.0.0.1 GET /NR/rdonlyres/" + Resource + "/0/logo.gif - 200 -\n"
 				+ "2003-01-01 10:00:03 10.0.0.1 GET /NR/exeres/" + Unknown + ".htm - 404 -\n";
-			string[] lines = Convert("ex030101.log", log).Split('\n');
-			Assert.Equal("#Fields: date time c-ip cs-method cs-uri-stem cs-uri-query sc-status cs(Referer)", lines[1]);
-			Assert.Equal("2003-01-01 10:00:00 10.0.0.1 GET /Channels/news/item1 - 200 http://x/NR/exeres/" + Posting + ".htm", lines[2].TrimEnd('\r'));
-			Assert.Equal("2003-01-01 10:00:01 10.0.0.1 GET /Channels/news - 200 -", lines[3].TrimEnd('\r'));
-			Assert.Equal("2003-01-01 10:00:02 10.0.0.1 GET /Resources/Channels/news/logo - 200 -", lines[4].TrimEnd('\r'));
-			Assert.Equal("2003-01-01 10:00:03 10.0.0.1 GET /NR/exeres/" + Unknown + ".htm - 404 -", lines[5].TrimEnd('\r'));
+			Assert.Equal(log.Replace("GET /NR/exeres/" + Posting + ".htm", "GET /Channels/news/item1")
+				.Replace("/NR/exeres/{" + Channel + "}.htm", "/Channels/news")
+				.Replace("/NR/rdonlyres/" + Resource + "/0/logo.gif", "/Resources/Channels/news/logo"), Convert("ex030101.log", log));
 		}
 
 		[Fact]
 		public void NcsaLogRequestUrlsBecomePaths()
 		{
-			string log = "10.0.0.1 - - [01/Jan/2003:10:00:00 +0000] \"GET /NR/exeres/" + Posting + ".htm HTTP/1.1\" 200 512 \"/NR/exeres/" + Posting + ".htm\" \"Mozilla\"\n"
+			string log = "10.0.0.1 - m\u00fcller [01/Jan/2003:10:00:00 +0000] \"GET /NR/exeres/" + Posting + ".htm HTTP/1.1\" 200 512 \"/NR/exeres/" + Posting + ".htm\" \"Mozilla\"\n"
 				+ "10.0.0.1 - - [01/Jan/2003:10:00:01 +0000] \"GET /NR/rdonlyres/" + Resource + "/0/logo.gif HTTP/1.1\" 200 99\n"
 				+ "10.0.0.1 - - [01/Jan/2003:10:00:02 +0000] \"GET /NR/exeres/" + Unknown + ".htm HTTP/1.1\" 404 0\n";
-			string[] lines = Convert("nc030101.log", log).Split('\n');
-			Assert.Equal("10.0.0.1 - - [01/Jan/2003:10:00:00 +0000] \"GET /Channels/news/item1 HTTP/1.1\" 200 512 \"/NR/exeres/" + Posting + ".htm\" \"Mozilla\"", lines[0].TrimEnd('\r'));
-			Assert.Equal("10.0.0.1 - - [01/Jan/2003:10:00:01 +0000] \"GET /Resources/Channels/news/logo HTTP/1.1\" 200 99", lines[1].TrimEnd('\r'));
-			Assert.Equal("10.0.0.1 - - [01/Jan/2003:10:00:02 +0000] \"GET /NR/exeres/" + Unknown + ".htm HTTP/1.1\" 404 0", lines[2].TrimEnd('\r'));
+			Assert.Equal(log.Replace("GET /NR/exeres/" + Posting + ".htm", "GET /Channels/news/item1")
+				.Replace("/NR/rdonlyres/" + Resource + "/0/logo.gif", "/Resources/Channels/news/logo"), Convert("nc030101.log", log));
 		}
 
 		[Fact]
