@@ -1,6 +1,8 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Reflection;
+using System.Threading;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -74,6 +76,48 @@ namespace VelleDor.Tests
 				PlaceholderControlSavingEventArgs saving = (PlaceholderControlSavingEventArgs)Args("Saving");
 				Call(placeholder, "OnSavingContent", saving);
 				Assert.True(saving.Cancel);
+			});
+		}
+
+		[Fact]
+		public void ReeditSavedUnchangedKeepsTheEvent()
+		{
+			WebHost.Run("Templates/Event.aspx", Fair + "&WBCMODE=AuthoringReedit", "x=1", () =>
+			{
+				// the culture of the site (example/web.config), which its authors' browsers share
+				CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("en-GB");
+				try
+				{
+					XmlPlaceholder stored = (XmlPlaceholder)CmsHttpContext.Current.Posting.Placeholders["Event"];
+					string original = stored.XmlAsString;
+					EventPlaceHolder placeholder = Event();
+					Call(placeholder, "LoadPlaceholderContentForAuthoring", Args(""));
+					PlaceholderControlSavingEventArgs saving = (PlaceholderControlSavingEventArgs)Args("Saving");
+					Call(placeholder, "OnSavingContent", saving);
+					Assert.False(saving.Cancel);
+					Call(placeholder, "SavePlaceholderContent", Args("Save"));
+					Assert.Equal(original, stored.XmlAsString);
+				}
+				finally
+				{
+					Thread.CurrentThread.CurrentCulture = culture;
+				}
+			});
+		}
+
+		[Fact]
+		public void DateThatDoesNotParseIsRefusedAndTheEventKept()
+		{
+			WebHost.Run("Templates/Event.aspx", Fair + "&WBCMODE=AuthoringReedit", "cmsAction=Save&" + Form("someday", "2026-08-02"), () =>
+			{
+				XmlPlaceholder stored = (XmlPlaceholder)CmsHttpContext.Current.Posting.Placeholders["Event"];
+				string original = stored.XmlAsString;
+				EventPlaceHolder placeholder = Event();
+				Post(placeholder);
+				typeof(CmsConsoleModule).GetMethod("Page_LoadComplete", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { placeholder.Page, EventArgs.Empty });
+				Assert.Contains("An error occured whilst validating the Event data.", ((Literal)Find(placeholder, "ltAuthEventErrorControl")).Text);
+				Assert.Equal(original, stored.XmlAsString);
 			});
 		}
 

@@ -1436,7 +1436,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 		private bool ValidateDefaultControl(PlaceholderControlSavingEventArgs oEvent)
 		{
 			// This stays false only if clearing the error literal throws. Otherwise it is set to
-			// true just below, inside the try block.
+			// true just below, inside the try block, and back to false by a caught error.
 			bool bValid = false;
 
 			// clear error return
@@ -1453,8 +1453,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 				bValid = true;
 				// This uses the same culture rule as saving, the browser's first listed language.
 				// If the request sends no language, the indexing throws, the general catch below
-				// reports a validation error, and bValid keeps the value it had when the exception
-				// was raised.
+				// reports a validation error, and bValid is set to false, so the save is cancelled.
 				System.Globalization.CultureInfo oCinfo = new System.Globalization.CultureInfo(this.Context.Request.UserLanguages[0]);
 
                 if (bValid)
@@ -1522,6 +1521,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
             }
 			catch 
 			{
+				bValid = false;
 				DisplayUserError("An error occured whilst validating the Event data.", oEvent);
 			}
 			
