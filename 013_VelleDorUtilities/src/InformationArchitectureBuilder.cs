@@ -239,7 +239,7 @@ namespace VelleDor.Utilities {
         
         /// <summary>
         /// Returns the channel the tree is built under: BaseChannel if found, otherwise a new
-        /// channel under its parent, or the server root if that lookup throws.
+        /// channel under its parent, or the server root if the parent is missing or its lookup throws.
         /// </summary>
         private Channel getRoot(CmsApplicationContext cmsApp) {
             string channel = BaseChannel;
@@ -250,7 +250,7 @@ namespace VelleDor.Utilities {
             } catch {
             }
             // A null result also happens when the parent exists but the lookup of BaseChannel
-            // returned null; if the parent is also null, null is returned.
+            // returned null; if the parent is also null, the root channel is returned.
             if (cmsChannel == null) {
                 // BaseChannel does not exist!
                 // Try to create BaseChannel under it's immediate parent
@@ -274,6 +274,8 @@ namespace VelleDor.Utilities {
                     if (parentChannel != null) {
                         // Create Channel
                         cmsChannel = createChannel(parentChannel, child, null, false, null);
+                    } else {
+                        cmsChannel = cmsApp.RootChannel;
                     }
                 } catch (Exception) {
                     // Something is wong. Unable to create under immediate parent

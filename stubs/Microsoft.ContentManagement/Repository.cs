@@ -1,6 +1,7 @@
 // Stand-in for Microsoft Content Management Server 2002: the content repository is one XML
 // file, named by appSettings "CmsRepository" (relative to the application's base directory),
-// loaded once per process and written back by CommitAll. Not a re-creation of MCMS.
+// loaded once per process, loaded again when another process has written it, and written back by
+// CommitAll. Not a re-creation of MCMS.
 using System;
 using System.Collections;
 using System.Configuration;
@@ -13,6 +14,7 @@ namespace Microsoft.ContentManagement.Publishing
 	{
 		private static XmlDocument document;
 		private static string fileName;
+		private static DateTime written;
 		private static readonly Hashtable items = new Hashtable();
 		internal static readonly object Lock = new object();
 
@@ -30,8 +32,13 @@ namespace Microsoft.ContentManagement.Publishing
 							throw new ConfigurationErrorsException("appSettings CmsRepository names no repository file");
 						}
 						fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, setting);
+					}
+					if (document == null || File.GetLastWriteTimeUtc(fileName) != written)
+					{
 						XmlDocument loaded = new XmlDocument();
 						loaded.Load(fileName);
+						written = File.GetLastWriteTimeUtc(fileName);
+						items.Clear();
 						document = loaded;
 					}
 					return document;
@@ -46,6 +53,7 @@ namespace Microsoft.ContentManagement.Publishing
 				if (document != null)
 				{
 					document.Save(fileName);
+					written = File.GetLastWriteTimeUtc(fileName);
 				}
 			}
 		}

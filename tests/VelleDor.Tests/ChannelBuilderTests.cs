@@ -52,6 +52,19 @@ namespace VelleDor.Tests
 		}
 
 		[Fact]
+		public void BaseChannelWithoutParentBuildsUnderTheRoot()
+		{
+			string name = "rooted" + Guid.NewGuid().ToString("N");
+			InformationArchitectureBuilder builder = new InformationArchitectureBuilder();
+			builder.beginBuild("/Channels/nowhere" + name + "/deeper/", "editor", "velledor", "editor", TempFile("<nav><channel name=\"" + name + "\" display_name=\"R\"/></nav>"));
+			Assert.Equal(1, builder.ChannelsCreated);
+
+			XmlDocument saved = new XmlDocument();
+			saved.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "repository.xml"));
+			Assert.NotNull(saved.SelectSingleNode("/repository/channel/channel[@name='" + name + "']"));
+		}
+
+		[Fact]
 		public void WrongPasswordIsRefused()
 		{
 			InformationArchitectureBuilder.userTicket ticket = new InformationArchitectureBuilder.userTicket();
