@@ -19,6 +19,14 @@ namespace VelleDor.Tests
 			return file;
 		}
 
+		/// <summary>The repository file as the builder's commit left it.</summary>
+		private static XmlDocument SavedRepository()
+		{
+			XmlDocument saved = new XmlDocument();
+			saved.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "repository.xml"));
+			return saved;
+		}
+
 		[Fact]
 		public void CsvBecomesNestedChannelXml()
 		{
@@ -42,8 +50,7 @@ namespace VelleDor.Tests
 			builder.beginBuild("/Channels/" + name, "editor", "velledor", "editor", xml);
 			Assert.Equal(4, builder.ChannelsCreated);
 
-			XmlDocument saved = new XmlDocument();
-			saved.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "repository.xml"));
+			XmlDocument saved = SavedRepository();
 			XmlNode channel = saved.SelectSingleNode("/repository/channel/channel[@name='" + name + "']");
 			Assert.Equal("A", channel.SelectSingleNode("channel[@name='a']/@displayName").Value);
 			Assert.Equal("b", channel.SelectSingleNode("channel[@name='a']/channel/@displayName").Value);
@@ -59,8 +66,7 @@ namespace VelleDor.Tests
 			builder.beginBuild("/Channels/nowhere" + name + "/deeper/", "editor", "velledor", "editor", TempFile("<nav><channel name=\"" + name + "\" display_name=\"R\"/></nav>"));
 			Assert.Equal(1, builder.ChannelsCreated);
 
-			XmlDocument saved = new XmlDocument();
-			saved.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "repository.xml"));
+			XmlDocument saved = SavedRepository();
 			Assert.NotNull(saved.SelectSingleNode("/repository/channel/channel[@name='" + name + "']"));
 		}
 

@@ -41,6 +41,13 @@ namespace VelleDor.Tests
 			return placeholder;
 		}
 
+		/// <summary>Carries out the console action that the request posted, as the console module
+		/// does once the page has loaded.</summary>
+		private static void ConsoleAction(Page page)
+		{
+			typeof(CmsConsoleModule).GetMethod("Page_LoadComplete", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { page, EventArgs.Empty });
+		}
+
 		[Fact]
 		public void AuthoringSavesThePostedEventAndReeditShowsIt()
 		{
@@ -115,7 +122,7 @@ namespace VelleDor.Tests
 				string original = stored.XmlAsString;
 				EventPlaceHolder placeholder = Event();
 				Post(placeholder);
-				typeof(CmsConsoleModule).GetMethod("Page_LoadComplete", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { placeholder.Page, EventArgs.Empty });
+				ConsoleAction(placeholder.Page);
 				Assert.Contains("An error occured whilst validating the Event data.", ((Literal)Find(placeholder, "ltAuthEventErrorControl")).Text);
 				Assert.Equal(original, stored.XmlAsString);
 			});
@@ -144,7 +151,7 @@ namespace VelleDor.Tests
 			{
 				new EventApproved().Init(new HttpApplication());
 				Page page = OnPage(new Literal());
-				typeof(CmsConsoleModule).GetMethod("Page_LoadComplete", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { page, EventArgs.Empty });
+				ConsoleAction(page);
 
 				EventServerControl events = new EventServerControl();
 				events.m_EventCategory = "Community";
@@ -176,7 +183,7 @@ namespace VelleDor.Tests
 					+ "</EndYear><EndHour>12</EndHour><EndMinute>0</EndMinute><EndSecond>0</EndSecond><Location>Library</Location><Category>Books</Category><Description /></VelleDorEventPlaceHolderData>";
 				new EventApproved().Init(new HttpApplication());
 				Page page = OnPage(new Literal());
-				typeof(CmsConsoleModule).GetMethod("Page_LoadComplete", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { page, EventArgs.Empty });
+				ConsoleAction(page);
 
 				EventServerControl events = new EventServerControl();
 				OnPage(events);
