@@ -600,11 +600,15 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
             try
             {
                 // The selector builds the full placeholder XML, including the visible flag and
-                // keys. A failed save is swallowed, so the placeholder keeps its previous content.
+                // keys. A failed save is reported to the author, and the placeholder keeps its
+                // previous content.
                 string strXml = ListSelect.GetPlaceholderXml();
                 ((XmlPlaceholder)BoundPlaceholder).XmlAsString = strXml;
             }
-            catch {} // Do nothing
+            catch (Exception ex)
+            {
+                WebAuthorContext.Current.RaiseErrorEvent(new WebAuthorErrorEventArgs(ErrorModeContainer.FailedSavePlaceholder, ex));
+            }
         }
         //************************************************************************************
         // Override to populate any default content
@@ -792,14 +796,16 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
             {
                 // Load the XML data
                 xmlData.Load(xmlReader);
-                // The reader is closed only on success; when loading fails, the exception
-                // propagates with the reader left open.
-                xmlReader.Close();
             }
             catch (Exception ex)
             {
                 // Rethrow
                 throw ex;
+            }
+            finally
+            {
+                // The reader is closed whether or not loading succeeded.
+                xmlReader.Close();
             }
             return xmlData;
         }

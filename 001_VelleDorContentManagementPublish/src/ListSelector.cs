@@ -22,11 +22,10 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
       private int _maxItems = 5;
       private string _categoryList = "";
       /// <summary>
-      /// Static, so this one list is shared by every ListSelector instance in the application
-      /// domain, not kept per page or per editor. It holds item keys in the "text*category" form
-      /// and mirrors the order of lstSelected.
+      /// Kept per ListSelector instance, so each editor and placeholder has its own. It holds item
+      /// keys in the "text*category" form and mirrors the order of lstSelected.
       /// </summary>
-      private static System.Collections.ArrayList arrSelectedItems = new ArrayList();
+      private System.Collections.ArrayList arrSelectedItems = new ArrayList();
       private const string mcstrCategoryCaption = "Category";
       private const string mcstrAvailableCaption = "Available";
       private const string mcstrSelectedCaption = "Selected";
@@ -715,7 +714,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
       /// already in lstSelected. If the query matches no nodes, every item is listed instead. The
       /// category dropdown is rebuilt here too, so its earlier selection is lost unless
       /// selectedCategory is passed. Any error, such as an item with no display_text or category,
-      /// is swallowed and leaves the list partly filled.
+      /// leaves the list partly filled and is shown in the error label.
       /// </summary>
       internal void PopulateList(string xPath, string selectedCategory)
       {
@@ -760,8 +759,10 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
           }
           Sort(lstAvailable);
         }
-        catch
-        {}
+        catch(Exception ex)
+        {
+          ReportError("PopulateList Error: " + ex.Message);
+        }
       }
       private bool IsItemSelected(System.Web.UI.WebControls.ListItem li)
       {
@@ -801,15 +802,15 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
       }
       /// <summary>
       /// Compares the category part of a key with the dropdown text exactly, including case. For
-      /// example, "Home*News" matches only when "News" is shown. Throws if nothing in the dropdown
-      /// is selected.
+      /// example, "Home*News" matches only when "News" or "All" is shown. Throws if nothing in the
+      /// dropdown is selected.
       /// </summary>
       private bool IsInCategory(string key)
       {
         bool blnResult = true;
         string strCategory = key.Substring(key.IndexOf("*")+1);
         string strSelectedCategory = lstCategories.SelectedItem.Text;
-        if(strCategory == strSelectedCategory)
+        if(strCategory == strSelectedCategory || strSelectedCategory == "All")
         {
           blnResult = true;
         }
@@ -1242,8 +1243,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
         catch{}
       }
       /// <summary>
-      /// Returns the shared list itself, not a copy, so changes made by the caller affect every
-      /// instance.
+      /// Returns this instance's list itself, not a copy, so changes made by the caller affect it.
       /// </summary>
       internal ArrayList GetPreviewItems()
       {
@@ -1261,11 +1261,14 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
         try
         {
           xmlDoc.Load(xmlReader);
-          xmlReader.Close();
         }
         catch(Exception ex)
         {
           throw ex;
+        }
+        finally
+        {
+          xmlReader.Close();
         }
         return xmlDoc;
       }

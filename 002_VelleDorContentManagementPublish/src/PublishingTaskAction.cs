@@ -255,6 +255,11 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
                             Template template = pubTask.Template;
                             this.Context.Response.Redirect(wc.GetAuthoringNewUrl(template, channel));
                         }
+                        catch (System.Threading.ThreadAbortException)
+                        {
+                            // The redirect ends the response by aborting the thread: no failure.
+                            throw;
+                        }
                         catch (Exception ex)
                         {
                             // A failure to resolve the task or build the new-page URL is passed to

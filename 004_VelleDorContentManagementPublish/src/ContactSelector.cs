@@ -1535,6 +1535,10 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 			this.EnsureChildControls();			
 			contactInfo.Visible = false; 
 
+			// a placeholder never saved with a contact holds no XML: no contact is shown
+			if (this.BoundXmlPlaceholder.XmlAsString.Length == 0)
+				return;
+
 			//check Xml
 			XmlDocument xmlData = new XmlDocument();
 			xmlData.LoadXml(this.BoundXmlPlaceholder.XmlAsString);
@@ -1838,7 +1842,9 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 
 				for (int i=0; i < strRemove.Length; i++)
 				{					
-					strValue = strValue.Replace(strRemove[i],strReplace[i]);
+					// a string without a replacement value is removed; an empty entry replaces nothing
+					if (strRemove[i].Length > 0)
+						strValue = strValue.Replace(strRemove[i], i < strReplace.Length ? strReplace[i] : "");
 				}
 			}
 

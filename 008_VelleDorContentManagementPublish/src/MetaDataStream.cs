@@ -15,11 +15,13 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 		private long _position;
 
 		private byte[] cachedOutput;
+		private System.Text.Encoding mEncoding;
 
 		public MetaDataStream(System.IO.Stream responseStream,string metadata)
 		{
 			mResponseStream = responseStream;
 			mstrMetadata = metadata;
+			mEncoding = System.Web.HttpContext.Current.Response.ContentEncoding;
 		}
 
 		public override bool CanRead {get {return mResponseStream.CanRead;} }
@@ -93,9 +95,10 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 						if(lastchk.ToLower(Thread.CurrentThread.CurrentCulture).Equals("head"))
 						{
 
-							// Metadata is cast one char per byte, so its length in bytes equals
-							// its string length only for single-byte characters.
-							buf = new byte[intSize+mstrMetadata.Length];
+							// Metadata is written in the response's encoding, so its length is
+							// counted in bytes.
+							byte[] metadata = mEncoding.GetBytes(mstrMetadata);
+							buf = new byte[intSize+metadata.Length];
 
 							int metadatapos;
 							metadatapos =j;
@@ -105,16 +108,16 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 							Buffer.BlockCopy(buftemp,intStart,buf,0,j);
 
 							//then write each character from metadata
-							foreach (char value in Convert.ToString(mstrMetadata))
+							foreach (byte value in metadata)
 							{
-								buf[metadataindex++] =(byte) value;			
+								buf[metadataindex++] =value;
 							}
 
 							//then write the rest of the orignal array
-							Buffer.BlockCopy(buftemp,intStart+j,buf,j+mstrMetadata.Length,intSize - j);
+							Buffer.BlockCopy(buftemp,intStart+j,buf,j+metadata.Length,intSize - j);
 
 							//we now have extra length for the metadata
-							intSize = intSize + mstrMetadata.Length;
+							intSize = intSize + metadata.Length;
 
 							//return from the for loop
 							break;

@@ -457,9 +457,9 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 							// The lookup path must match the naming container path used when the
 							// authoring controls were created, namely the control ID, then the
 							// authoring container, then the URL-encoded field name. A stored name
-							// that needs encoding will not be found, and the resulting null is
-							// caught and the field skipped.
-							Control c = this.Page.FindControl(this.ID + ":AuthoringModeControlsContainer:" + metadataNode.Attributes["name"].Value);
+							// with no control is not found, and the resulting null is caught and
+							// the field skipped.
+							Control c = this.Page.FindControl(this.ID + IdSeparator + "AuthoringModeControlsContainer" + IdSeparator + this.Context.Server.UrlEncode(metadataNode.Attributes["name"].Value));
 							if (c.GetType().Equals(typeof(TextBox)))
 							{
 								TextBox t = (TextBox)c;
@@ -652,15 +652,18 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 					XmlNodeList nlElements =  configXML.SelectNodes("/dcc:elements/dcc:element",metadataConfigNamespaceManager);
 					foreach(XmlElement elementDut in nlElements)
 					{
-						// The form key is rebuilt from the configured name without URL encoding,
-						// whereas the control IDs were encoded. A field whose name changes under
-						// encoding is therefore never posted under this key and is left out of the
-						// saved XML.
-						string formfieldname = this.ID + IdSeparator + "AuthoringModeControlsContainer" + IdSeparator + elementDut.Attributes.GetNamedItem("name").Value;
+						// The form key is rebuilt from the configured name URL-encoded, as the
+						// control IDs were.
+						string formfieldname = this.ID + IdSeparator + "AuthoringModeControlsContainer" + IdSeparator + this.Context.Server.UrlEncode(elementDut.Attributes.GetNamedItem("name").Value);
 						// Fields absent from the posted form are omitted entirely rather than
 						// saved as empty. A ListBox with nothing selected posts nothing, so its
-						// value is dropped and it is never checked as mandatory.
-						if(this.Context.Request.Form[formfieldname] != null)
+						// value is dropped and, when mandatory, reported missing.
+						if(this.Context.Request.Form[formfieldname] == null)
+						{
+							if (elementDut.SelectSingleNode("@mandatory") != null && elementDut.SelectSingleNode("@mandatory").Value.Equals("true"))
+								alErrors.Add("Required Metadata field (" + (elementDut.SelectSingleNode("@displayName") != null ? elementDut.SelectSingleNode("@displayName") : elementDut.SelectSingleNode("@name")).Value + ")" + " is missing");
+						}
+						else
 						{
 
                             // Raise our custom event just before we save metadata
@@ -746,10 +749,11 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 			{
 				string strEx = expGeneral.Message;
 				this.Context.Trace.Warn(strEx);
+				// The stored metadata is kept, and the author is told the save failed.
+				WebAuthorContext.Current.RaiseErrorEvent(new WebAuthorErrorEventArgs("FailedSavePlaceholder", expGeneral));
+				return;
 			}
-			// The stored XML is assigned even when the required-field check failed or an exception
-			// occurred partway through. In the exception case the saved document may be empty or
-			// partial.
+			// The stored XML is assigned even when the required-field check failed.
 			thisPlaceholder.XmlAsString = metadataXML.InnerXml;
 		}
 

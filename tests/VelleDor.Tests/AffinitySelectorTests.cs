@@ -66,6 +66,7 @@ namespace VelleDor.Tests
 				Call(links, "EnsureChildControls");
 				Call(links, "LoadPlaceholderContentForAuthoring", Args(""));
 				Control selector = Find(links, "lstSelector");
+				Assert.Single((System.Collections.ArrayList)Call(selector, "GetPreviewItems"));
 				ListBox selected = (ListBox)Field(selector, "lstSelected");
 				Assert.Single(selected.Items);
 				Assert.Equal("Council tax", selected.Items[0].Text);
@@ -80,6 +81,50 @@ namespace VelleDor.Tests
 				Assert.Contains("<display_text>Bin collections</display_text>", xml);
 				Assert.DoesNotContain("Old link", xml);
 				stored.XmlAsString = original;
+
+				// another editor's selector keeps its own list
+				AffinitySelector other = Selector();
+				Call(other, "EnsureChildControls");
+				Call(Find(other, "lstSelector"), "EnsureChildControls");
+				Call(Find(other, "lstSelector"), "clearClick", null, EventArgs.Empty);
+				Assert.Equal(2, ((System.Collections.ArrayList)Call(selector, "GetPreviewItems")).Count);
+
+				// an item removed while "All" is shown goes back to the available list
+				DropDownList categories = (DropDownList)Field(selector, "lstCategories");
+				categories.SelectedValue = "All";
+				Call(selector, "categoryChanged", null, EventArgs.Empty);
+				selected.Items.FindByText("Bin collections").Selected = true;
+				Call(selector, "removeClick", null, EventArgs.Empty);
+				Assert.NotNull(available.Items.FindByText("Bin collections"));
+			});
+		}
+
+		[Fact]
+		public void AMalformedCatalogueIsReportedReleasedAndFailsTheSave()
+		{
+			string catalogue = Path.GetTempFileName();
+			File.WriteAllText(catalogue, "<items><affinity_item>");
+			WebHost.Run("Templates/Article.aspx", Article + "&WBCMODE=AuthoringReedit&catalogue=" + Uri.EscapeDataString(catalogue), () =>
+			{
+				string file = HttpContext.Current.Request.QueryString["catalogue"];
+				XmlPlaceholder stored = (XmlPlaceholder)CmsHttpContext.Current.Posting.Placeholders["Links"];
+				string original = stored.XmlAsString;
+				AffinitySelector links = new AffinitySelector();
+				links.PlaceholderToBind = "Links";
+				links.XmlDataFile = file;
+				HttpContext.Current.Handler = OnPage(links);
+				Call(links, "EnsureChildControls");
+				Call(links, "LoadPlaceholderContentForAuthoring", Args(""));
+				new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+				Call(links, "OnPopulatingDefaultContent", Args("Cancel"));
+				new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+				Label error = (Label)Field(Find(links, "lstSelector"), "lblError");
+				Assert.StartsWith("PopulateList Error: ", error.Text);
+
+				Call(links, "SavePlaceholderContent", Args("Save"));
+				Assert.Equal(original, stored.XmlAsString);
+				Control page = links.Page;
+				Assert.Contains("cmsError", ((LiteralControl)page.Controls[page.Controls.Count - 1]).Text);
 			});
 		}
 

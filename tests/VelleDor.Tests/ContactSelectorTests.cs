@@ -102,15 +102,23 @@ namespace VelleDor.Tests
 				XmlPlaceholder stored = (XmlPlaceholder)CmsHttpContext.Current.Posting.Placeholders["Contact"];
 				stored.XmlAsString = stored.XmlAsString.Replace("<contact ", "<person ").Replace("</contact>", "</person>");
 				ContactSelector contact = OnPage();
-				contact.ReplaceList = "@";
+				contact.ReplaceList = "@,.reed";
 				contact.ReplaceValues = " at ";
 				Call(contact, "LoadPlaceholderContentForPresentation", Args(""));
 				string html = Render(contact);
 				Assert.Contains("Ann Reed", html);
-				Assert.Contains("ann.reed at example.org", html);
+				Assert.Contains("ann at example.org", html);
 				Assert.Contains("http://www.example.org/libraries", html);
 				Assert.DoesNotContain("01234", html);
 				Assert.Contains("href=\"/Templates/Page.aspx?NRNODEGUID=", html);
+
+				// a placeholder saved without a contact shows none
+				string saved = stored.XmlAsString;
+				stored.XmlAsString = "";
+				ContactSelector none = OnPage();
+				Call(none, "LoadPlaceholderContentForPresentation", Args(""));
+				stored.XmlAsString = saved;
+				Assert.DoesNotContain("Ann Reed", Render(none));
 			});
 		}
 	}

@@ -46,6 +46,36 @@ namespace VelleDor.Tests
 		}
 
 		[Fact]
+		public void ListerCountsEachRunAndMatchesWholeTemplateNames()
+		{
+			WebHost.Run("Templates/Faq.aspx", FaqPosting, () =>
+			{
+				Channel faqs = CmsHttpContext.Current.Channel;
+				faqs.DisplayName = "Questions & answers";
+				VelleDor.Utilities.postList lister = new VelleDor.Utilities.postList();
+				lister.search_Channels = "/faq";
+				lister.TemplateName = "FaqItem";
+				lister.MaxReturn = 1;
+				lister.replaceList = "<br>,";
+				lister.getXML("Answer");
+				System.Xml.XmlDocument xml = lister.getXML("Answer");
+				faqs.DisplayName = "Questions";
+				Assert.Equal("1", xml.SelectSingleNode("//post/@number").Value);
+				Assert.Equal("Questions & answers", xml.SelectSingleNode("//channel/@name").Value);
+
+				lister.TemplateName = "FaqItems";
+				Assert.Null(lister.getXML().SelectSingleNode("//post"));
+
+				// the designer writes a hidden control or a locked setting into the page
+				FaqControl faq = new FaqControl();
+				faq.Visible = false;
+				faq.MaxReturnPerChannelInWBC = false;
+				Assert.True(System.ComponentModel.TypeDescriptor.GetProperties(faq)["Visible"].ShouldSerializeValue(faq));
+				Assert.True(System.ComponentModel.TypeDescriptor.GetProperties(faq)["MaxReturnPerChannelInWBC"].ShouldSerializeValue(faq));
+			});
+		}
+
+		[Fact]
 		public void DebugXmlShowsTheXml()
 		{
 			WebHost.Run("Templates/Faq.aspx", FaqPosting, () =>

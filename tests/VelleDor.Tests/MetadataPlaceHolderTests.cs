@@ -19,10 +19,15 @@ namespace VelleDor.Tests
 
 		private static MetadataPlaceHolder Metadata(string controlToBind)
 		{
+			return Metadata(controlToBind, HttpContext.Current.Server.MapPath("/VelleDor/metadata.xml"));
+		}
+
+		private static MetadataPlaceHolder Metadata(string controlToBind, string configFile)
+		{
 			MetadataPlaceHolder metadata = new MetadataPlaceHolder();
 			metadata.ID = "metadata";
 			metadata.PlaceholderToBind = "Metadata";
-			metadata.ConfigFile = HttpContext.Current.Server.MapPath("/VelleDor/metadata.xml");
+			metadata.ConfigFile = configFile;
 			metadata.ControlToBind = controlToBind;
 			Page page = OnPage(metadata);
 			Literal tags = new Literal();
@@ -63,6 +68,40 @@ namespace VelleDor.Tests
 		}
 
 		[Fact]
+		public void EncodedNamesAreLoadedAndSavedAnEmptyMandatoryListIsReportedAndAFailedSaveKeepsTheData()
+		{
+			string config = Path.GetTempFileName();
+			File.WriteAllText(config, "<dcc:elements xmlns:dcc=\"http://www.brivodex.com/Metadataconfig\"><dcc:element name=\"DC Coverage\" Profile=\"coverage\">Where</dcc:element>"
+				+ "<dcc:element name=\"DC.Type\" displayName=\"Type\" mandatory=\"true\" size=\"3\" type=\"System.Web.UI.WebControls.ListBox\" Profile=\"type\">Kind<dcc:option name=\"Service\" value=\"Service\" /></dcc:element></dcc:elements>");
+			string broken = Path.GetTempFileName();
+			File.WriteAllText(broken, "<dcc:elements xmlns:dcc=\"http://www.brivodex.com/Metadataconfig\"><dcc:element Profile=\"none\">No name</dcc:element></dcc:elements>");
+			string form = "metadata%24AuthoringModeControlsContainer%24DC%2BCoverage=Village";
+			WebHost.Run("Templates/Article.aspx", Article + "&WBCMODE=AuthoringReedit&config=" + Uri.EscapeDataString(config) + "&broken=" + Uri.EscapeDataString(broken), form, () =>
+			{
+				XmlPlaceholder stored = (XmlPlaceholder)CmsHttpContext.Current.Posting.Placeholders["Metadata"];
+				string original = stored.XmlAsString;
+				string coverage = "<dc:elements xmlns:dc=\"http://www.brivodex.com/Metadata\"><dc:element name=\"DC Coverage\">Town</dc:element></dc:elements>";
+				stored.XmlAsString = coverage;
+				MetadataPlaceHolder metadata = Metadata(null, HttpContext.Current.Request.QueryString["config"]);
+				Call(metadata, "LoadPlaceholderContentForAuthoring", Args(""));
+				string loaded = ((TextBox)Find(metadata, "DC+Coverage")).Text;
+				Call(metadata, "SavePlaceholderContent", Args("Save"));
+				string saved = stored.XmlAsString;
+
+				stored.XmlAsString = coverage;
+				MetadataPlaceHolder failing = Metadata(null, HttpContext.Current.Request.QueryString["broken"]);
+				Call(failing, "SavePlaceholderContent", Args("Save"));
+				string kept = stored.XmlAsString;
+				stored.XmlAsString = original;
+				Assert.Equal("Town", loaded);
+				Assert.Contains("<dc:element name=\"DC Coverage\">Village</dc:element>", saved);
+				Assert.Contains("Required Metadata field (Type) is missing", ((LiteralControl)metadata.Page.Controls[metadata.Page.Controls.Count - 1]).Text);
+				Assert.Equal(coverage, kept);
+				Assert.Contains("cmsError", ((LiteralControl)failing.Page.Controls[failing.Page.Controls.Count - 1]).Text);
+			});
+		}
+
+		[Fact]
 		public void PresentationWritesMetaTagsIntoTheLiteral()
 		{
 			WebHost.Run("Templates/Article.aspx", Article, () =>
@@ -79,16 +118,20 @@ namespace VelleDor.Tests
 		{
 			WebHost.Run("Templates/Article.aspx", Article, () =>
 			{
+				XmlPlaceholder stored = (XmlPlaceholder)CmsHttpContext.Current.Posting.Placeholders["Metadata"];
+				string original = stored.XmlAsString;
+				stored.XmlAsString = original.Replace("Council news", "Νέα");
 				MemoryStream sink = new MemoryStream();
 				HttpContext.Current.Response.Filter = sink;
 				MetadataPlaceHolder metadata = Metadata("none");
 				Call(metadata, "LoadPlaceholderContentForPresentation", Args(""));
+				stored.XmlAsString = original;
 				Stream filter = HttpContext.Current.Response.Filter;
 				byte[] html = Encoding.ASCII.GetBytes("<html><head><title>Article</title></head><body></body></html>");
 				filter.Write(html, 0, html.Length);
 				filter.Close();
-				Assert.Equal("<html><head><title>Article</title><meta Name=\"DC.Title\" content=\"Council news\"><meta Name=\"DC.Subject\" content=\"Council\" scheme=\"LGCL\"></head><body></body></html>",
-					Encoding.ASCII.GetString(sink.ToArray()));
+				Assert.Equal("<html><head><title>Article</title><meta Name=\"DC.Title\" content=\"Νέα\"><meta Name=\"DC.Subject\" content=\"Council\" scheme=\"LGCL\"></head><body></body></html>",
+					Encoding.UTF8.GetString(sink.ToArray()));
 			});
 		}
 	}

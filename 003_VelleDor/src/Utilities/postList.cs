@@ -313,10 +313,11 @@ namespace VelleDor.Utilities
         }
         /// <summary>
         /// Output shape is root, then channels with one channel per search entry, or a single
-        /// channel when search_Channels is empty.
+        /// channel when search_Channels is empty. Each run numbers its items from one.
         /// </summary>
         public XmlDocument getXML()
         {
+            _ItemCount=0;
             XmlDocument newDoc=new XmlDocument();
             XmlElement rootNode =newDoc.CreateElement("",this._RootNodeName ,"");
             // With no channel list, the current channel is searched.
@@ -398,9 +399,8 @@ namespace VelleDor.Utilities
         {
             
             XmlElement channelNode = xmlDoc.CreateElement("","channel","");
-            // Ampersands are pre-escaped before the attribute serialiser escapes again, so "A&B"
-            // serialises as "A&amp;amp;B".
-            channelNode.Attributes.Append(getAttribute(xmlDoc,m_cstrXML_NODE_NAME,cmsChannel.DisplayName.Replace("&","&amp;") ));
+            // The attribute serialiser escapes ampersands, so "A&B" serialises as "A&amp;B".
+            channelNode.Attributes.Append(getAttribute(xmlDoc,m_cstrXML_NODE_NAME,cmsChannel.DisplayName ));
             channelNode.Attributes.Append(getAttribute(xmlDoc,"url",cmsChannel.UrlModePublished));
             channelNode.Attributes.Append(getAttribute(xmlDoc,"postcount",cmsChannel.Postings.Count.ToString()));
             return channelNode;
@@ -471,16 +471,16 @@ namespace VelleDor.Utilities
             return itemElement;
         }
         /// <summary>
-        /// Matches by substring of the comma list, so template "FAQ" also matches a list holding
-        /// "FAQList".
+        /// Matches whole names of the comma list, case-insensitively, so template "FAQ" does not
+        /// match a list holding "FAQList".
         /// </summary>
         protected virtual bool isValidPost(Posting cmsPost)
         {
             bool blnValid=true;
             if (this._TemplateName.Length > 0)
             {
-                string strTemplate=cmsPost.Template.Name.ToUpper() ;
-                blnValid=(this._TemplateName.ToUpper().IndexOf(strTemplate) > -1);
+                string strTemplate="," + cmsPost.Template.Name.ToUpper() + ",";
+                blnValid=(("," + this._TemplateName.ToUpper() + ",").IndexOf(strTemplate) > -1);
                 
             }
             return blnValid;
@@ -548,7 +548,8 @@ namespace VelleDor.Utilities
         }
         protected virtual string cleanItem(string sValue)
         {
-            string[] aryFind = this.replaceList.Split(',');
+            // Empty entries, as from a doubled or trailing comma, replace nothing.
+            string[] aryFind = this.replaceList.Split(new char[] {','}, StringSplitOptions.RemoveEmptyEntries);
             string result=sValue;
             for (int i=0; i < aryFind.Length ; i ++)
             {

@@ -321,7 +321,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 		Description("If true, the control output is displayed in presentation mode."),
 		Category("Custom"),
 		Browsable(true),
-		DefaultValue(false)
+		DefaultValue(true)
 		]
 		public bool Visible
 		{
@@ -630,7 +630,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 		Description("If True, the MaxReturnPerChannel property can be set by the page author in the edit mode"),
 		Category("Enable_in_WBC"),
 		Browsable(true),
-		DefaultValue(false)
+		DefaultValue(true)
 		]
 		public bool MaxReturnPerChannelInWBC 
 		{
