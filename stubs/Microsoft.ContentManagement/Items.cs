@@ -503,11 +503,17 @@ namespace Microsoft.ContentManagement.Publishing
 			return List.GetEnumerator();
 		}
 
-		/// <summary>A new collection with the items of both.</summary>
+		/// <summary>A new collection with the items of both, each once.</summary>
 		public ChannelItemCollection Union(ChannelItemCollection other)
 		{
 			ArrayList union = new ArrayList(List);
-			union.AddRange(other.List);
+			foreach (object item in other.List)
+			{
+				if (!union.Contains(item))
+				{
+					union.Add(item);
+				}
+			}
 			return new ChannelItemCollection(union);
 		}
 

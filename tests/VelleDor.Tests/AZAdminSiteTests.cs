@@ -59,7 +59,8 @@ namespace VelleDor.Tests
 		public void ServiceAreaIsAddedAfterARejectedSubmitEditedAndDeleted()
 		{
 			string name = "area" + Guid.NewGuid().ToString("N");
-			Assert.Contains("Enter the service name", Request("post.aspx", "cmdSubmit=Save&serviceName=&displayName=Roads"));
+			// a field whose name is no XML name leaves the form's data whole
+			Assert.Contains("Enter the service name", Request("post.aspx", "a+b=1&cmdSubmit=Save&serviceName=&displayName=Roads"));
 			Assert.Contains("Link: /Channels/services<", Request("post.aspx", "guidChannel=%7B9A2F3C10-1B44-4D6E-8C0A-000000000020%7D&serviceName=" + name));
 			string location;
 			Request("post.aspx", "cmdSubmit=Save&guidChannel=%7B9A2F3C10-1B44-4D6E-8C0A-000000000020%7D&guidPosting=&serviceName=" + name + "&displayName=Roads", out location);
@@ -112,9 +113,11 @@ namespace VelleDor.Tests
 		[Fact]
 		public void PickersOfferTheRepositorysChannelsAndPostings()
 		{
-			Request("channel_list.aspx");
+			// requests at the same time each put the whole file in place
+			System.Threading.Tasks.Parallel.For(0, 16, i => Request(i % 2 == 0 ? "channel_list.aspx" : "posting_list.aspx"));
 			string channels = Request("channel.xml");
-			Assert.Contains("path=\"/Channels/news\"", channels);
+			Assert.Contains("level=\"1\" path=\"/Channels/news\"", channels);
+			Assert.Contains("level=\"2\" path=\"/Channels/news/archive\"", channels);
 			Assert.Contains("guid=\"{9A2F3C10-1B44-4D6E-8C0A-000000000020}\"", channels);
 			string postings = Request("posting_list.aspx", "guidChannel=%7B9A2F3C10-1B44-4D6E-8C0A-000000000010%7D");
 			Assert.Contains("pick('guidPosting', '{9A2F3C10-1B44-4D6E-8C0A-000000000012}', 'guidChannel')\">/Channels/news/item2<", postings);

@@ -46,6 +46,8 @@ namespace VelleDor.Tests
 			Assert.Equal("Parking", form.SelectSingleNode("result/formdata/displayName").InnerText);
 			Assert.Equal("9A2F3C10-1B44-4D6E-8C0A-000000000020", guid);
 
+			// a failed update reaches the caller
+			Assert.ThrowsAny<Exception>(() => belta.UpdateServiceArea(id, null, "Car parks", null));
 			belta.UpdateServiceArea(id, name, "Car parks", null);
 			XmlDocument plain = Load(Write(w => belta.GetServiceItem(id, ref guid, w, false)));
 			Assert.Equal("Car parks", plain.SelectSingleNode("result/data/ServiceArea/@displayName").Value);
@@ -65,17 +67,26 @@ namespace VelleDor.Tests
 			Assert.Equal(area.ToString(), row.GetAttribute("areaId"));
 			Assert.Equal("9A2F3C10-1B44-4D6E-8C0A-000000000011", row.GetAttribute("postGuid"));
 			int id = int.Parse(row.GetAttribute("postId"));
+			string far = "post-" + Guid.NewGuid().ToString("N");
+			belta.InsertPost(40000, far, PostingGuid, "Far away", "");
+			int farId = int.Parse(((XmlElement)Load(belta.GetPosts()).SelectSingleNode("data/Post[@postName='" + far + "']")).GetAttribute("postId"));
 
 			// in a web request, as the admin site reads it, with the linked posting
-			WebHost.Run("default.aspx", "postId=" + id, () =>
+			WebHost.Run("default.aspx", "postId=" + id + "&far=" + farId, () =>
 			{
 				int postId = int.Parse(HttpContext.Current.Request.QueryString["postId"]);
 				XmlDocument item = Load(Write(w => new BeltaLin().GetPostItem(postId, w, false)));
 				Assert.Equal("Library hours", item.SelectSingleNode("result/data/Post/@altText").Value);
 				Assert.Equal("Libraries", item.SelectSingleNode("result/data/ServiceArea/@displayName").Value);
 				Assert.Equal("/Channels/news/item1", item.SelectSingleNode("result/posting/path").InnerText);
+				// an area id past 32767 is read as well
+				int farPost = int.Parse(HttpContext.Current.Request.QueryString["far"]);
+				Assert.NotNull(Load(Write(w => new BeltaLin().GetPostItem(farPost, w, false))).SelectSingleNode("result/posting/path"));
+				Assert.ThrowsAny<Exception>(() => XmlUtil.transformXML("<a/>", "/VelleDor/missing.xslt"));
 			});
+			belta.DeletePost(farId);
 
+			Assert.ThrowsAny<Exception>(() => belta.UpdatePost(id, area, null, PostingGuid, "Opening times", "Times"));
 			belta.UpdatePost(id, area, name, PostingGuid, "Opening times", "Times");
 			XmlDocument form = Load(Write(w => belta.GetPostItem(id, w, true)));
 			Assert.Equal("Opening times", form.SelectSingleNode("result/formdata/displayName").InnerText);
@@ -91,13 +102,23 @@ namespace VelleDor.Tests
 		}
 
 		[Fact]
-		public void UnreachableDatabaseIsLoggedOrRethrown()
+		public void UnreachableDatabaseIsRethrown()
 		{
 			DataUtil data = new DataUtil();
 			string down = "Host=127.0.0.1;Port=1;Database=velledor;Username=velledor;Password=velledor";
-			Assert.Equal(-1, data.ExecuteFunction(down, "InsertServiceArea", new Hashtable()));
-			Assert.Equal(string.Empty, data.SelectasForm(down, "GetServiceItem", null));
+			Assert.ThrowsAny<Exception>(() => data.ExecuteFunction(down, "InsertServiceArea", new Hashtable()));
+			Assert.ThrowsAny<Exception>(() => data.SelectasForm(down, "GetServiceItem", null));
 			Assert.ThrowsAny<Exception>(() => data.SelectData(down, "GetServiceAreas", null));
+			Assert.ThrowsAny<Exception>(() => data.UpdateData(down, "DeletePost", null));
+		}
+
+		[Fact]
+		public void TraceListenersCloseTheirLogFile()
+		{
+			new ExceptionTraceListener().WriteLine(belta);
+			new FileStream("trace.log", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+			new dalbeDor.Generic.Utils.ExceptionTraceListener().WriteLine(belta);
+			new FileStream("trace.log", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 		}
 	}
 }

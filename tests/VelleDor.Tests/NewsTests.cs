@@ -57,6 +57,25 @@ namespace VelleDor.Tests
 		}
 
 		[Fact]
+		public void NewsPostingsAreThePostingsOfEveryLevelOnce()
+		{
+			WebHost.Run("Templates/NewsFront.aspx", Front, () =>
+			{
+				foreach (ChannelItemCollection news in new ChannelItemCollection[] { VelleDor.Utils.CmsUtil.GetNewsPostings("/Channels/news", 0), dalbeDor.Generic.CmsUtils.CmsUtil.GetNewsPostings("/Channels/news", 0) })
+				{
+					string names = "";
+					foreach (ChannelItem item in news)
+					{
+						names += (item is Posting ? "" : "channel ") + item.Name + ",";
+					}
+					Assert.Equal(4, news.Count);
+					Assert.DoesNotContain("channel", names);
+					Assert.Contains("old,", names);
+				}
+			});
+		}
+
+		[Fact]
 		public void PromoterSavesLoadsAndDeletesThePromotion()
 		{
 			Promote(First, "general", "lead");

@@ -150,7 +150,10 @@ namespace VelleDor.Tests
 			{
 				AZAdminLink link = new AZAdminLink();
 				link.AdminUrl = "/AZ_Admin/section_maint.aspx";
+				bool loaded = false;
+				link.Load += delegate { loaded = true; };
 				Call(link, "OnLoad", EventArgs.Empty);
+				Assert.True(loaded);
 				Assert.Equal("<a href=\"/AZ_Admin/section_maint.aspx\" target=\"_blank\">A to Z Admin Site</a>", Render(link));
 
 				HttpContext.Current.User = new GenericPrincipal(new GenericIdentity("VELLEDOR\\reader"), null);

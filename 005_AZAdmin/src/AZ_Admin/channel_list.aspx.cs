@@ -48,9 +48,12 @@ namespace AZ_Admin
 				}
 				if(channel != null)
 				{
-					// FileMode.Create truncates any existing file, so a failure partway through
-					// leaves a partial or empty channel.xml.
-					FileStream fs = new FileStream(Context.Request.MapPath("channel.xml"), FileMode.Create); 
+					// The tree is written to a file of this request's own and then put in place
+					// whole, so concurrent requests neither collide nor expose a partial
+					// channel.xml.
+					string strFile = Context.Request.MapPath("channel.xml");
+					string strTemp = strFile + "." + Guid.NewGuid().ToString("N");
+					FileStream fs = new FileStream(strTemp, FileMode.Create); 
 					try 
 					{ 
 						XmlTextWriter xw = new XmlTextWriter(fs, System.Text.Encoding.UTF8); 
@@ -67,6 +70,10 @@ namespace AZ_Admin
 					{ 
 						fs.Close(); 
 					} 
+					if (File.Exists(strFile))
+						File.Replace(strTemp, strFile, null);
+					else
+						File.Move(strTemp, strFile);
 				}
 			}
 		}

@@ -40,7 +40,7 @@ namespace AZ_Admin {
       // the query string or the form.
       string id = httpRequest["id"];
       if (id != null && id != "")
-        objAZ.GetServiceItem(System.Convert.ToInt16(id), ref strGuid, xmlMsg, true);
+        objAZ.GetServiceItem(System.Convert.ToInt32(id), ref strGuid, xmlMsg, true);
 
       // A channel chosen on this postback replaces the stored link.
       if (httpRequest.Form["guidChannel"] != "" && httpRequest.Form["guidChannel"] != null)
@@ -79,7 +79,7 @@ namespace AZ_Admin {
           // posted, the other adds nothing, because concatenating null adds nothing.
           string strLink = Request.Form["guidPosting"] + Request.Form["guidChannel"];
           if (id != null && id != "") {
-            objAZ.UpdateServiceArea(System.Convert.ToInt16(id),
+            objAZ.UpdateServiceArea(System.Convert.ToInt32(id),
               httpRequest.Form["serviceName"], httpRequest.Form["displayName"], strLink);
             // Redirect ends the response, so the form is not rendered after a save.
             httpResponse.Redirect("section_maint.aspx");

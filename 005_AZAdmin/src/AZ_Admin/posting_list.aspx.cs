@@ -45,9 +45,11 @@ namespace AZ_Admin
 				{
 					HttpRequest httpRequest = HttpContext.Current.Request;
 					string fxFile = Context.Request.MapPath("channel.xml");
-					// FileMode.Create overwrites channel.xml on every request with the tree below
-					// the home channel.
-					FileStream fxStream = new FileStream(Context.Request.MapPath("channel.xml"), FileMode.Create);
+					// channel.xml is rewritten on every request with the tree below the home
+					// channel: written to a file of this request's own and then put in place
+					// whole, so concurrent requests neither collide nor expose a partial file.
+					string fxTemp = fxFile + "." + Guid.NewGuid().ToString("N");
+					FileStream fxStream = new FileStream(fxTemp, FileMode.Create);
 					XmlTextWriter fxWriter;
 					try
 					{
@@ -60,10 +62,13 @@ namespace AZ_Admin
 					}
 					finally
 					{
-						// Closes the file even if writing throws. GetChannels swallows its own
-						// errors, so the file may hold only the XML declaration.
+						// Closes the file even if writing throws.
 						fxStream.Close();
 					}
+					if (File.Exists(fxFile))
+						File.Replace(fxTemp, fxFile, null);
+					else
+						File.Move(fxTemp, fxFile);
 				
 					// pass back the postings list
 					MemoryStream xmlStream = new MemoryStream();

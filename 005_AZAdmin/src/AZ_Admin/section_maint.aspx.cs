@@ -20,9 +20,9 @@ namespace AZ_Admin {
       HttpRequest httpRequest = HttpContext.Current.Request;
       string areaId = httpRequest.Form["areaId"];
       // A posted areaId deletes that area before the list is read, so the list reflects the
-      // delete. ToInt16 throws for non-numeric or out-of-range ids.
+      // delete. ToInt32 throws for non-numeric or out-of-range ids.
       if (areaId != "" && areaId != null) {
-        int intAreaId = System.Convert.ToInt16(areaId);
+        int intAreaId = System.Convert.ToInt32(areaId);
         utilAZ.DeleteServiceArea(intAreaId);
       }
       string strServices = utilAZ.GetServiceAreas();

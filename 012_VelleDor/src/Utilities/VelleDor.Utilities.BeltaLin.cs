@@ -59,7 +59,7 @@ namespace VelleDor.Utilities
 			string displayName, 
 			string rootUrl)
 		{
-			// Failures are logged and swallowed, so a caller cannot tell whether the update ran.
+			// Failures are logged and passed on to the caller.
 			try
 			{
 				DataUtil data = new DataUtil();
@@ -78,6 +78,7 @@ namespace VelleDor.Utilities
 			catch(Exception e) 
 			{
 				ExceptionUtil.LogException(e);	
+				throw;
 			}
 		}
 
@@ -87,8 +88,7 @@ namespace VelleDor.Utilities
 		/// <param name="areaId"></param>
 		public void DeleteServiceArea(int areaId)
 		{
-			// Failures are logged and swallowed; the caller gets no signal that the delete did not
-			// happen.
+			// Failures are logged and passed on to the caller.
 			try
 			{
 				DataUtil data = new DataUtil();
@@ -100,6 +100,7 @@ namespace VelleDor.Utilities
 			catch(Exception e) 
 			{
 				ExceptionUtil.LogException(e);	
+				throw;
 			}
 		}
 
@@ -183,6 +184,7 @@ namespace VelleDor.Utilities
 			catch(Exception e) 
 			{
 				ExceptionUtil.LogException(e);	
+				throw;
 			}
 		}
 
@@ -209,6 +211,7 @@ namespace VelleDor.Utilities
 			catch(Exception e) 
 			{
 				ExceptionUtil.LogException(e);	
+				throw;
 			}
 		}
 
@@ -228,6 +231,7 @@ namespace VelleDor.Utilities
 			catch(Exception e) 
 			{
 				ExceptionUtil.LogException(e);	
+				throw;
 			}
 		}
 
@@ -282,9 +286,9 @@ namespace VelleDor.Utilities
 					postGuid = XmlUtil.FindElement(xmlresult, "data/Post/@postGuid");
 				}
 				xmlMsg.WriteRaw(xmlresult);
-				// Convert.ToInt16 throws for an empty area id or one above 32767, which ends the
-				// method before anything after the post XML is written.
-				int iareaId = Convert.ToInt16(sAreaId);
+				// Convert.ToInt32 throws for an empty area id, which ends the method before
+				// anything after the post XML is written.
+				int iareaId = Convert.ToInt32(sAreaId);
 				string tmp = "";
 				// get servicearea
 				GetServiceItem(iareaId, ref tmp, xmlMsg, false);

@@ -54,8 +54,7 @@ namespace VelleDor.Utils
 			}
 		}
 		/// <summary>
-		/// Runs a command with no result set. Errors are logged and swallowed, so the caller cannot
-		/// tell a failed update from a successful one.
+		/// Runs a command with no result set. Errors are logged and rethrown to the caller.
 		/// </summary>
 		public void UpdateData(string connectionString, string cmdString, Hashtable colParams)
 		{
@@ -90,8 +89,7 @@ namespace VelleDor.Utils
 						}
 						else
 						{
-							// Null values become SQL NULL here, unlike ExecuteFunction, which
-							// sends an empty string.
+							// Null values become SQL NULL here, as in ExecuteFunction.
 							cmd.Parameters.Add(myEnumarator.Key.ToString(),System.DBNull.Value);
 						}
 					}
@@ -102,6 +100,7 @@ namespace VelleDor.Utils
 			catch (Exception err)
 			{
 				ExceptionUtil.LogException(err);
+				throw;
 			}
 			finally
 			{
@@ -110,8 +109,8 @@ namespace VelleDor.Utils
 		}
 
 		/// <summary>
-		/// Returns the procedure's integer return value, or -1 when it is NULL or the call fails,
-		/// so -1 cannot also be a meaningful result.
+		/// Returns the procedure's integer return value, or -1 when it is NULL, so -1 cannot also
+		/// be a meaningful result. A failed call is logged and rethrown.
 		/// </summary>
 		public int ExecuteFunction(string connectionString, string cmdString, Hashtable colParams)
 		{
@@ -150,8 +149,8 @@ namespace VelleDor.Utils
 						}
 						else
 						{
-							// Null values are sent as empty strings, not DBNull.
-							cmd.Parameters.Add(myEnumarator.Key.ToString(),string.Empty);
+							// Null values are sent as DBNull.
+							cmd.Parameters.Add(myEnumarator.Key.ToString(),System.DBNull.Value);
 						}
 					}
 				}
@@ -174,7 +173,7 @@ namespace VelleDor.Utils
 			catch (Exception err)
 			{
 				ExceptionUtil.LogException(err);
-				return -1;
+				throw;
 			}
 			finally
 			{
@@ -184,7 +183,7 @@ namespace VelleDor.Utils
 		/// <summary>
 		/// The command must return XML (for example FOR XML). The result is wrapped in a single
 		/// data element so that several top-level rows still form one document. Errors are
-		/// rethrown, unlike the other methods.
+		/// rethrown, as in the other methods.
 		/// </summary>
 		public string SelectData(string connectionString, string cmdString, Hashtable colParams)
 		{
@@ -310,7 +309,7 @@ namespace VelleDor.Utils
             catch (Exception err)
             {
                 ExceptionUtil.LogException(err);
-                return string.Empty;
+                throw;
             }
             finally
             {

@@ -53,7 +53,9 @@ namespace VelleDor.Utils
                 // An empty logFile setting falls back to appTrace.log, resolved against the
                 // process's current directory.
                 if (strFile == "") strFile = "appTrace.log";
-                StreamWriter sr = new StreamWriter(strFile,true);
+                // The writer is closed also when serializing or writing throws.
+                using (StreamWriter sr = new StreamWriter(strFile,true))
+                {
                 SoapFormatter f = new SoapFormatter();
                 Type t=obj.GetType();
                 if( t.IsSerializable )
@@ -73,10 +75,18 @@ namespace VelleDor.Utils
                 }
                 sr.Flush();
                 sr.Close();
+                }
             }
             catch(Exception err)
             {
-                EventLog.WriteEntry(err.Source, err.Message, EventLogEntryType.Error, (int)99, (Int16)0);
+                try
+                {
+                    EventLog.WriteEntry(err.Source, err.Message, EventLogEntryType.Error, (int)99, (Int16)0);
+                }
+                catch
+                {
+                    // a failed event log write is not passed on to the tracing caller
+                }
             }
         }
         public override void WriteLine(string str)
@@ -94,7 +104,14 @@ namespace VelleDor.Utils
             }
             catch(Exception err)
             {
-                EventLog.WriteEntry(err.Source, err.Message, EventLogEntryType.Error, (int)99, (Int16)0);
+                try
+                {
+                    EventLog.WriteEntry(err.Source, err.Message, EventLogEntryType.Error, (int)99, (Int16)0);
+                }
+                catch
+                {
+                    // a failed event log write is not passed on to the tracing caller
+                }
             }
         }
 
@@ -112,7 +129,14 @@ namespace VelleDor.Utils
             }
             catch(Exception err)
             {
-                EventLog.WriteEntry(err.Source, err.Message, EventLogEntryType.Error, (int)99, (Int16)0);
+                try
+                {
+                    EventLog.WriteEntry(err.Source, err.Message, EventLogEntryType.Error, (int)99, (Int16)0);
+                }
+                catch
+                {
+                    // a failed event log write is not passed on to the tracing caller
+                }
             }
         }
     }

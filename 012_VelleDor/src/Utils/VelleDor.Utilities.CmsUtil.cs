@@ -118,6 +118,8 @@ namespace VelleDor.Utils
 			// integer id.
 			string strNodeSql = " OR spstID=*I* ";
 
+			try
+			{
 			while(myReader.Read())
 			{
 				string strGuid = myReader.GetString(myReader.GetOrdinal("spstGUID"));
@@ -139,11 +141,15 @@ namespace VelleDor.Utils
 					strBuilder.Append(strNodeSql.Replace("*I*", iguid.ToString()));
 				}
 			}
+			}
+			finally
+			{
 			// The reader and connection must be closed before the update runs, which opens its own
-			// connection through DataUtil.
+			// connection through DataUtil, and also when reading throws.
 			myReader.Close();
 			myReader = null;
 			myConnection.Close();
+			}
 
 			if(strBuilder.Length > 0)
 			{
@@ -958,13 +964,10 @@ namespace VelleDor.Utils
 					postList = postList.Union(channel.Postings);
 				}
 			}
-			catch(Exception ex)
+			catch(Exception)
 			{
-				// A new exception is logged from the message alone, so the original stack trace
-				// and type are lost. The recursion then continues with the sibling channels.
-				string msg = ex.Message;
-				Exception exc = new Exception(msg);
-				ExceptionUtil.LogException(exc);	
+				// The original exception goes on to the caller, which logs it and returns null.
+				throw;
 			}
 		}
 
@@ -989,9 +992,9 @@ namespace VelleDor.Utils
 				// The result is discarded, so the newsControlName setting does not affect the
 				// output.
 				GetNewsControlName();
-				// Seeding with the root's child channels means the result holds channels as well
-				// as postings, with the postings from every level added in.
-				ChannelItemCollection postCol = channel.Channels;
+				// Seeding with the root's postings means the result holds postings only, with the
+				// postings from every level added in once.
+				ChannelItemCollection postCol = channel.Postings;
 				RecurseChannel(channel, ref postCol);
 				postCol.SortByStartDate();
 				return postCol;

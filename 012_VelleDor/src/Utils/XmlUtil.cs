@@ -67,9 +67,9 @@ namespace VelleDor.Utils
 			}
 			catch (Exception err)
 			{
-				// Errors are logged and not rethrown, so a failed transform returns whatever was
-				// written so far, often an empty string.
+				// Errors are logged and rethrown, so a failed transform returns no partial output.
 				ExceptionUtil.LogException(err);
+				throw;
 			}
       
 			return sb.ToString();

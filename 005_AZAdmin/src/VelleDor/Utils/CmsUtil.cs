@@ -106,6 +106,8 @@ namespace VelleDor.Utils
 			// spstID=0 OR spstID=5 OR spstID=9".
 			string	delType = " OR spstID=*I* ";
 			
+			try
+			{
 			while(dr.Read())
 			{
 				string strGUID = dr.GetString( dr.GetOrdinal("spstGUID") );
@@ -125,11 +127,14 @@ namespace VelleDor.Utils
 					delSQL.Append( delType.Replace("*I*", iID.ToString()) );
 				}
 			}
-			// The reader and connection are closed only on this path, so an exception inside the
-			// loop leaves them open.
+			}
+			finally
+			{
+			// The reader and connection are closed on every path, also when reading throws.
 			dr.Close();
 			dr = null;
 			cn.Close();
+			}
 			
 			
 			//******************************************************
@@ -823,11 +828,10 @@ namespace VelleDor.Utils
 					postList = postList.Union(channel.Postings);
 			
 			}
-			catch (Exception err)
+			catch (Exception)
 			{
-				string errMsg = err.Message;
-				Exception ex = new Exception(errMsg);
-				ExceptionUtil.LogException(ex);
+				// The original exception goes on to the caller, which logs it and returns null.
+				throw;
 			}
 		}
 		
@@ -854,7 +858,7 @@ namespace VelleDor.Utils
 				Microsoft.ContentManagement.Publishing.Channel channel = (Microsoft.ContentManagement.Publishing.Channel) cms.Searches.GetByPath(channelName);
 				
 				//recurse the subchannels to find the postings
-				ChannelItemCollection postList = channel.Channels;
+				ChannelItemCollection postList = channel.Postings;
 				RecurseChannel(channel, ref postList);
 				
 				postList.SortByStartDate();

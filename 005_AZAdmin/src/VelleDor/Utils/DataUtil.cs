@@ -129,7 +129,7 @@ namespace VelleDor.Utils {
                 e.Value.ToString());
             else
               thisCommand.Parameters.Add(e.Key.ToString(),
-                String.Empty);
+                System.DBNull.Value);
           }
         }
         thisCommand.ExecuteNonQuery();

@@ -28,7 +28,9 @@ namespace VelleDor.Utils
 				if (fileName == "")
 					fileName = "dalbeDor.log";
 				// Opened in append mode, so earlier entries are kept.
-				StreamWriter sw = new StreamWriter((fileName),true);
+				// The writer is closed also when serializing or writing throws.
+				using (StreamWriter sw = new StreamWriter((fileName),true))
+				{
 
 				SoapFormatter serializer = new SoapFormatter();
 				Type type = obj.GetType();
@@ -50,12 +52,19 @@ namespace VelleDor.Utils
 
 				sw.Flush();
 				sw.Close();
+				}
 			}
 			catch(Exception e)
 			{
 				// Any failure while writing goes to the event log as Information with event id 99.
-				// If that write also throws, the exception propagates.
-				EventLog.WriteEntry(e.Source, e.Message,EventLogEntryType.Information, 99);
+				try
+				{
+					EventLog.WriteEntry(e.Source, e.Message,EventLogEntryType.Information, 99);
+				}
+				catch
+				{
+					// a failed event log write is not passed on to the tracing caller
+				}
 			}
 		}
 
@@ -74,7 +83,14 @@ namespace VelleDor.Utils
 			}
 			catch(Exception e)
 			{
-				EventLog.WriteEntry(e.Source, e.Message,EventLogEntryType.Information, 99);
+				try
+				{
+					EventLog.WriteEntry(e.Source, e.Message,EventLogEntryType.Information, 99);
+				}
+				catch
+				{
+					// a failed event log write is not passed on to the tracing caller
+				}
 			}
 		}
 
@@ -94,7 +110,14 @@ namespace VelleDor.Utils
 			}
 			catch(Exception e)
 			{
-				EventLog.WriteEntry(e.Source, e.Message,EventLogEntryType.Information, 99);
+				try
+				{
+					EventLog.WriteEntry(e.Source, e.Message,EventLogEntryType.Information, 99);
+				}
+				catch
+				{
+					// a failed event log write is not passed on to the tracing caller
+				}
 			}
 		}
 	}

@@ -31,9 +31,9 @@ namespace VelleDor.Utils
 				foreach ( string fvName in httpRequest.Form.AllKeys  ) 
 				{
 					// Empty fields are left out, so the XSLT sees a missing element rather than an
-					// empty one.
+					// empty one. A field name that is no XML name is written encoded.
 					if (httpRequest.Form[fvName] != "")
-						xmlForm.WriteElementString(fvName, httpRequest.Form[fvName]);
+						xmlForm.WriteElementString(XmlConvert.EncodeLocalName(fvName), httpRequest.Form[fvName]);
 				}
                 
 				// close tag
@@ -121,17 +121,19 @@ namespace VelleDor.Utils
 		/// <param name="cmsContext"></param>
 		public static void GetChannels(string parentChannel, XmlTextWriter xmlMsg, CmsHttpContext cmsContext)
 		{
-			// Any error is swallowed, so the writer may hold a partly written channel_list.
+			// Any error is logged and passed on, so no partly written channel_list is used.
 			try
 			{
 				Channel currentChannel = (Channel) cmsContext.Searches.GetByPath(parentChannel);
 				xmlMsg.WriteStartElement("channel_list");
+				m_iLevel = 0;
 				RecurseChannels(xmlMsg, currentChannel);
 				xmlMsg.WriteEndElement();
 			}
-			catch
+			catch (Exception e)
 			{
-				// do nothing
+				ExceptionUtil.LogException(e);
+				throw;
 			}
 		}
 
@@ -162,6 +164,8 @@ namespace VelleDor.Utils
 
 		}
 
+		// One counter for each thread, set to 0 at the start of each tree.
+		[ThreadStatic]
 		private static int m_iLevel = 0;
 	}
 }

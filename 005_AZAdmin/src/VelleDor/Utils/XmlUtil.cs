@@ -87,10 +87,11 @@ namespace VelleDor.Utils
 			}
 			catch(Exception ex)
 			{
+				// A failed load or transform is logged and rethrown, so callers get no empty or
+				// partial result.
 				ExceptionUtil.LogException(ex);
+				throw;
 			}
-			// A failed load or transform is only logged, so callers get an empty or partial result
-			// instead of an exception.
 			return sb.ToString(); 
 		}
 
@@ -112,7 +113,7 @@ namespace VelleDor.Utils
 			catch(Exception ex)
 			{
 				ExceptionUtil.LogException(ex);
-				// Unlike the file overload, this one logs the failure and rethrows it, so callers
+				// As the file overload, this one logs the failure and rethrows it, so callers
 				// must handle transform errors.
 				throw ex;
 			}

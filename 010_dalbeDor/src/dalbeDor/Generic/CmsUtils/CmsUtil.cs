@@ -94,6 +94,8 @@ namespace dalbeDor.Generic.CmsUtils
 			// ".
 			string sWhereClause = " OR spstID=*I* ";
 
+			try
+			{
 			while(sdrd.Read())
 			{
 				string sGUID = sdrd.GetString(sdrd.GetOrdinal("spstGUID"));
@@ -114,11 +116,15 @@ namespace dalbeDor.Generic.CmsUtils
 					sbIDClause.Append(sWhereClause.Replace("*I*",iID.ToString()));
 				}
 			}
+			}
+			finally
+			{
 			// The reader and connection are closed here because the update below opens its own
-			// connection through the data helper.
+			// connection through the data helper, and also when reading throws.
 			sdrd.Close();
 			sdrd = null;
 			conn.Close();
+			}
 
 			// With no stale posts no update is sent, and the method returns true.
 			if ( sbIDClause.Length > 0 )
@@ -830,12 +836,10 @@ namespace dalbeDor.Generic.CmsUtils
 					postList = postList.Union(channel.Postings);
 
 			}
-			catch (Exception objException)
+			catch (Exception)
 			{
-				// Only the message is kept, so the original stack trace is not logged.
-				String errorMessage = objException.Message;
-				Exception aex = new Exception(errorMessage);
-				ExceptionUtil.LogException(aex);
+				// The original exception goes on to the caller, which logs it and returns null.
+				throw;
 			}
 		}
 
@@ -859,10 +863,9 @@ namespace dalbeDor.Generic.CmsUtils
 				ChannelItemCollection ChannelItemCollection; 
 				Channel channel = (Channel)cmsContext.Searches.GetByPath(channelName);
 				string newsControlName= GetNewsControlName();
-				// The collection starts with the direct subchannels, so channels as well as
-				// postings are returned and sorted together; noDaysValid and the news control name
-				// are not used.
-				ChannelItemCollection = channel.Channels;
+				// The collection starts with the channel's own postings, so only postings are
+				// returned and sorted together; noDaysValid and the news control name are not used.
+				ChannelItemCollection = channel.Postings;
 				// collect the postings of all sub channels
 				RecurseChannel(channel, ref ChannelItemCollection);
 				ChannelItemCollection.SortByStartDate();

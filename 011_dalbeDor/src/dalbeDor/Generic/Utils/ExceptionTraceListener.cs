@@ -25,7 +25,9 @@ namespace dalbeDor.Generic.Utils
 					strLogFile = "dalbeDor.log";
 				// The log file is opened in append mode and reopened on each call; a relative path
 				// depends on the process's working directory.
-				StreamWriter sWriter = new StreamWriter(strLogFile, true);
+				// The writer is closed also when serializing or writing throws.
+				using (StreamWriter sWriter = new StreamWriter(strLogFile, true))
+				{
 				SoapFormatter soapFormatter = new SoapFormatter();
 				Type t = obj.GetType();
 				// Objects that cannot be serialized are cast to Exception, so a non-exception
@@ -42,12 +44,20 @@ namespace dalbeDor.Generic.Utils
 				}
 				sWriter.Flush();
 				sWriter.Close();
+				}
 			}
 			catch (Exception e)
 			{
 				// If writing the log fails, the failure itself goes to the event log with event id
 				// 99.
-				EventLog.WriteEntry(e.Source, e.Message, EventLogEntryType.Information, 99);
+				try
+				{
+					EventLog.WriteEntry(e.Source, e.Message, EventLogEntryType.Information, 99);
+				}
+				catch
+				{
+					// a failed event log write is not passed on to the tracing caller
+				}
 			}
 			#pragma warning restore 168
 		}
@@ -69,7 +79,14 @@ namespace dalbeDor.Generic.Utils
 			}
 			catch (Exception e)
 			{
-				EventLog.WriteEntry(e.Source, e.Message, EventLogEntryType.Information, 99);
+				try
+				{
+					EventLog.WriteEntry(e.Source, e.Message, EventLogEntryType.Information, 99);
+				}
+				catch
+				{
+					// a failed event log write is not passed on to the tracing caller
+				}
 			}
 			#pragma warning restore 168
 		}
@@ -89,7 +106,14 @@ namespace dalbeDor.Generic.Utils
 			}
 			catch (Exception e)
 			{
-				EventLog.WriteEntry(e.Source, e.Message, EventLogEntryType.Information, 99);
+				try
+				{
+					EventLog.WriteEntry(e.Source, e.Message, EventLogEntryType.Information, 99);
+				}
+				catch
+				{
+					// a failed event log write is not passed on to the tracing caller
+				}
 			}
 			#pragma warning restore 168
 		}

@@ -193,6 +193,8 @@ namespace VelleDor.ContentManagement.WebControls.ConsoleControls
         /// </summary>
         protected override void OnLoad(EventArgs e)
         {
+            // raises the Load event for its subscribers
+            base.OnLoad(e);
 
             string strHTML = "";
             try
