@@ -316,13 +316,12 @@ namespace VelleDor.Utilities {
                     // First Childnode under document is root node
                     XmlNode xmlNode = XMLDoc.FirstChild;
                     XmlNode node = null;
-                    // Skips one leading non-element node, such as an XML declaration; a document
-                    // with both a declaration and a comment before the root would pick the wrong
-                    // node.
+                    // Skips the leading non-element nodes, such as an XML declaration and
+                    // comments, to the root element.
                     if (xmlNode.NodeType == XmlNodeType.Element) {
                         node = xmlNode;
                     } else {
-                        node = xmlNode.NextSibling;
+                        node = XMLDoc.DocumentElement;
                     }
                     foreach (XmlNode childNode in node.ChildNodes) {
                         publishNode(cmsApp, cmsParent, childNode);
@@ -334,12 +333,20 @@ namespace VelleDor.Utilities {
                 // Only access-denied errors are caught and shown; any other exception reaches the
                 // caller.
                 MessageBox.Show(ex.InnerException.Message + "\n\nPlease re-enter your details on the 'Security' tab.","Login failed");
+            } finally {
+                // The context and its server connection are released after every build.
+                cmsApp.Dispose();
             }
         }
 
         private void publishNode(CmsApplicationContext cmsApp, Channel cmsParentChannel, XmlNode xmlNode) {
             string strChannelName, strDisplayName;
             bool blnHiddenWhenPublished;
+
+            // Comments and other nodes that are no elements hold no channel.
+            if (xmlNode.NodeType != XmlNodeType.Element) {
+                return;
+            }
 
             // name and display_name are required; a missing attribute throws a
             // NullReferenceException.

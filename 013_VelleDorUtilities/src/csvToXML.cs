@@ -109,38 +109,46 @@ namespace VelleDor.Utilities {
 
         internal void convertFile() {
             if (File.Exists(CSVFile)) {
+                StreamReader objCSVFile = null;
+                XmlTextWriter objXMLFile = null;
                 try {
-                    StreamReader objCSVFile = new StreamReader(_CSVFile);
+                    objCSVFile = new StreamReader(_CSVFile);
                     // A null encoding writes UTF-8 with no declaration of the encoding.
-                    XmlTextWriter objXMLFile = new XmlTextWriter(this._XMLFile, null);
+                    objXMLFile = new XmlTextWriter(this._XMLFile, null);
                     objXMLFile.IndentChar = '\t';
                     objXMLFile.Indentation = 1;
                     int intLastLevel = -1;
+                    // The depths of the channels open now, the innermost on top.
+                    System.Collections.Stack openDepths = new System.Collections.Stack();
                     objXMLFile.WriteStartElement("", _RootNode, "");
                     while (objCSVFile.Peek() > -1) {
                         string strRow = objCSVFile.ReadLine();
                         cmsChannel upnode = getChannel(strRow);
                         // A row at the same or a shallower depth closes the previous channel, then
-                        // one more element for each level dropped. Going from depth 2 to depth 0
-                        // closes three elements in all.
+                        // each open parent at its depth or deeper. Going from depth 2 to depth 0
+                        // closes three elements when all three levels were opened.
                         if (upnode.Depth <= intLastLevel) {	
                             // Close Open Channel Tag
                             objXMLFile.WriteEndElement();
+                            openDepths.Pop();
                             // Close Open Parent Tags
-                            for(;intLastLevel > upnode.Depth;intLastLevel--){
+                            for(;openDepths.Count > 0 && (int)openDepths.Peek() >= upnode.Depth;openDepths.Pop()){
                                 objXMLFile.WriteEndElement();
                             }
                         }
                         // A deeper row leaves the previous channel open so the new one nests
                         // inside it; a jump of more than one level still nests only one deeper.
                         intLastLevel = upnode.Depth;
+                        openDepths.Push(upnode.Depth);
                         objXMLFile.WriteStartElement("", "channel", "");
                         objXMLFile.WriteAttributeString("", "name", "", upnode.Channelname);
                         objXMLFile.WriteAttributeString("", "display_name", "", upnode.DisplayName);
                     }
-                    // Closes the last open channel and the root element; with an empty file the
-                    // first call closes the root and the second throws.
-                    objXMLFile.WriteEndElement();
+                    // Closes the open channels and the root element; an empty file has only the
+                    // root.
+                    for(;openDepths.Count > 0;openDepths.Pop()){
+                        objXMLFile.WriteEndElement();
+                    }
                     objXMLFile.WriteEndElement();
                     objCSVFile.Close();
                     objXMLFile.Flush();
@@ -148,6 +156,11 @@ namespace VelleDor.Utilities {
                 }
                 catch (Exception ex) {
                     throw ex;
+                }
+                finally {
+                    // Both files are closed also when the conversion fails.
+                    if (objCSVFile != null) objCSVFile.Close();
+                    if (objXMLFile != null) objXMLFile.Close();
                 }
             } else {
                 Exception csvFileMissing = new Exception("The provided CSV file does not exist");

@@ -39,13 +39,29 @@ namespace VelleDor.Tests
 			Assert.Equal("1990s", doc.SelectSingleNode("/nav/channel[1]/channel[@name='Our_history']/channel/@name").Value);
 			Assert.Equal("Staff!", doc.SelectSingleNode("/nav/channel[1]/channel[@name='Staff_']/@display_name").Value);
 			Assert.Equal("Contact", doc.SelectSingleNode("/nav/channel[2]/@name").Value);
+
+			// a row that skips a level nests one deeper; a shallower row closes only what was opened
+			new csvToXML(TempFile("A\n,,B\n,C\nD\n"), xml).convertFile();
+			doc.Load(xml);
+			Assert.Equal("B,C", doc.SelectSingleNode("/nav/channel[@name='A']/channel[1]/@name").Value + "," + doc.SelectSingleNode("/nav/channel[@name='A']/channel[2]/@name").Value);
+			Assert.Equal("D", doc.SelectSingleNode("/nav/channel[2]/@name").Value);
+
+			new csvToXML(TempFile(""), xml).convertFile();
+			doc.Load(xml);
+			Assert.Equal("nav", doc.DocumentElement.Name);
+
+			// a failed conversion leaves neither file open
+			string csv = TempFile("A\n");
+			Assert.ThrowsAny<Exception>(() => new csvToXML(csv, xml, "::").convertFile());
+			new FileStream(csv, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+			new FileStream(xml, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 		}
 
 		[Fact]
 		public void BuilderCreatesChannelsUnderTheBaseChannelAndCommits()
 		{
 			string name = "built" + Guid.NewGuid().ToString("N");
-			string xml = TempFile("<nav><channel name=\"a\" display_name=\"A\"><channel name=\"b\" display_name=\"\" hiddenWhenPublished=\"true\"/></channel><channel name=\"c\" display_name=\"C\"/></nav>");
+			string xml = TempFile("<?xml version=\"1.0\"?><!-- built by hand --><nav><channel name=\"a\" display_name=\"A\"><!-- b is hidden --><channel name=\"b\" display_name=\"\" hiddenWhenPublished=\"true\"/></channel><channel name=\"c\" display_name=\"C\"/></nav>");
 			InformationArchitectureBuilder builder = new InformationArchitectureBuilder();
 			builder.beginBuild("/Channels/" + name, "editor", "velledor", "editor", xml);
 			Assert.Equal(4, builder.ChannelsCreated);

@@ -171,6 +171,40 @@ namespace VelleDor.Tests
 
 
 		[Fact]
+		public void AnEventWithoutItsPostingIsListedAndAFailedWriteIsShownUntilTheModuleGoes()
+		{
+			WebHost.Run("Templates/Page.aspx", Fair, "cmsAction=Approve", () =>
+			{
+				string connection = System.Configuration.ConfigurationManager.AppSettings["msibEventDB"];
+				System.Collections.Hashtable lost = new System.Collections.Hashtable();
+				lost["@PGUID"] = "{9A2F3C10-1B44-4D6E-8C0A-0000000000FF}";
+				lost["@EventTitle"] = "Lost event";
+				lost["@StartDT"] = lost["@EndDT"] = DateTime.Today.AddDays(3).ToString("s");
+				lost["@Location"] = lost["@Category"] = lost["@Description"] = null;
+				new VelleDor.Utils.DataUtil().ExecuteFunction(connection, "sp_UpdateEvent", lost);
+				EventServerControl events = new EventServerControl();
+				OnPage(events);
+				Call(events, "EnsureChildControls");
+				string html = Render(events);
+				lost["@StartDT"] = lost["@EndDT"] = "2000-01-01T00:00:00";
+				new VelleDor.Utils.DataUtil().ExecuteFunction(connection, "sp_UpdateEvent", lost);
+				Assert.Contains("<a href=\"\">Lost event</a>", html);
+
+				EventApproved failing = new EventApproved();
+				failing.Init(new HttpApplication());
+				typeof(EventApproved).GetField("sDBConn", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(failing, "Host=127.0.0.1;Port=1;Database=velledor;Username=velledor;Password=velledor");
+				Page page = OnPage(new Literal());
+				HttpContext.Current.Handler = page;
+				ConsoleAction(page);
+				int shown = page.Controls.Count;
+				Assert.Contains("cmsError", ((LiteralControl)page.Controls[shown - 1]).Text);
+				failing.Dispose();
+				ConsoleAction(page);
+				Assert.Equal(shown, page.Controls.Count);
+			});
+		}
+
+		[Fact]
 		public void TheListShowsTheEventsOfTheNextMonth()
 		{
 			WebHost.Run("Templates/Page.aspx", "NRNODEGUID=9A2F3C10-1B44-4D6E-8C0A-000000000052", "cmsAction=Approve", () =>

@@ -52,6 +52,11 @@ namespace VelleDor.Tests
 				Assert.Contains("1 High Street, Velledor, VD1 1AB", Render((Control)Field(nearest, "tblSearchResults")));
 				Assert.True(nearest.MapPointProvider.MapRendered);
 
+				// an address holding a brace is shown as it is
+				results[1] = new NearestResult(2, 0.5, "Mill Yard", "Unit {4}", "Velledor", null, "VD1 1AB", "United Kingdom", 0, 0);
+				Call(nearest, "PopulateNearestResults");
+				Assert.Contains("Unit {4}, Velledor, VD1 1AB", Render((Control)Field(nearest, "tblSearchResults")));
+
 				nearest.MapPointProvider.Range = 2;
 				nearest.MapPointProvider.FindNearest();
 				Assert.Single(nearest.MapPointProvider.NearestResults);

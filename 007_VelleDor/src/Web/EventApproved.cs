@@ -32,6 +32,8 @@ namespace VelleDor.Web
 
         public void Dispose()
         {
+            // The handler leaves the shared CMS event source with its module.
+            PostingEvents.Current.Approved -= new Microsoft.ContentManagement.Publishing.Events.ChangedEventHandler(Current_Approved);
         }
 
         public void Init(HttpApplication context)
@@ -39,7 +41,8 @@ namespace VelleDor.Web
             // Read once per Init. If the key is missing the connection string is null, and Open
             // then fails inside the try below.
             sDBConn = System.Configuration.ConfigurationSettings.AppSettings["msibEventDB"];
-            // Each call to Init adds another handler to the shared CMS event source.
+            // Each call to Init adds another handler to the shared CMS event source; Dispose
+            // removes it.
             PostingEvents.Current.Approved += new Microsoft.ContentManagement.Publishing.Events.ChangedEventHandler(Current_Approved);
         }
 
@@ -59,7 +62,9 @@ namespace VelleDor.Web
                     if (ph is XmlPlaceholder)
                     {
                         // The event fields used below are instance state, so a call is only made
-                        // when loading the placeholder XML reports success.
+                        // when loading the placeholder XML reports success, and one approval at a
+                        // time fills and writes them.
+                        lock (this)
                         if (LoadPHDataXmlDocument(ph.Datasource.RawContent))
                         {
                             SqlConnection cnConn = new SqlConnection();
@@ -110,9 +115,11 @@ namespace VelleDor.Web
                             }
                             catch (Exception err)
                             {
-                                // A failure only skips this placeholder's update. The loop carries
-                                // on and the approval itself is not affected.
+                                // A failure only skips this placeholder's update and is shown to
+                                // the author. The loop carries on and the approval itself is not
+                                // affected.
                                 string strSysErrorMsg = err.Message;
+                                WebAuthorContext.Current.RaiseErrorEvent(new WebAuthorErrorEventArgs("FailedUpdateEvent", err));
                             }
                             finally
                             {

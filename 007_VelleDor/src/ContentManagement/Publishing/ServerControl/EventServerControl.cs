@@ -281,6 +281,7 @@ namespace VelleDor.ContentManagement.Publishing.ServerControl
 					"\n\nAn error has occured getting the list of valid Event postings." +
 					"\nThe error message is: '{0}'."
 					, exp.Message);
+				throw new ApplicationException(strError, exp);
 			}
 			finally
 			{
@@ -288,8 +289,7 @@ namespace VelleDor.ContentManagement.Publishing.ServerControl
 				dbConnection.Close();
 			}
 
-			// The DataSet is always returned with its schema. Rows added before any failure are
-			// kept, so an error can yield an empty or partial table.
+			// The DataSet is returned with its schema; a failure is passed on to the caller instead.
 			return ds;
 		}
 		//-------------------------------------------------------------------------------------------
@@ -381,11 +381,11 @@ namespace VelleDor.ContentManagement.Publishing.ServerControl
 					TableCell tcToken = new TableCell();
 					TableCell tcIssueDate = new TableCell();
 					TableCell tcExpiryDate = new TableCell();
-					// The link uses CMS_URL, which is DBNull when the posting did not resolve. The
-					// title and URL are HTML-encoded because they come from the database and the
-					// content server.
+					// The link uses CMS_URL, which is DBNull, and so empty, when the posting did
+					// not resolve. The title and URL are HTML-encoded because they come from the
+					// database and the content server.
 					tcName.Controls.Add(new LiteralControl(String.Format(@"<a href=""{0}"">{1}</a>",
-						HttpUtility.HtmlAttributeEncode((String)drEvent.ItemArray[7]),
+						HttpUtility.HtmlAttributeEncode(Convert.ToString(drEvent.ItemArray[7])),
 						HttpUtility.HtmlEncode((String)drEvent.ItemArray[0]))));
 					tcContactEmail.Controls.Add(new LiteralControl(String.Format(@"{0}",
 						((DateTime)drEvent.ItemArray[1]).ToShortDateString())));
@@ -414,6 +414,7 @@ namespace VelleDor.ContentManagement.Publishing.ServerControl
 				String sDebugString = String.Format(
 					"\n\nAn error has occured in the private function 'CreateDefaultControls'. The error message is: '{0}'."
 					,exError.Message);
+				throw new ApplicationException(sDebugString, exError);
 			}
 		}
 		//-------------------------------------------------------------------------------------------

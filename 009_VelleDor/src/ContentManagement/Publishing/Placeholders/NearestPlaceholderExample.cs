@@ -355,7 +355,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 					if(result.SecondaryCity != null)
 						sb.AppendFormat("{0}, ",result.SecondaryCity);
 					sb.Append(result.PostalCode);
-					td.Text = string.Format(sb.ToString());
+					td.Text = string.Format("{0}", sb.ToString());
 					tr.Cells.Add(td);
 					td = new TableCell();
 					// Scores are shown with two decimals, e.g. 0.8567 shows as "0.86".
