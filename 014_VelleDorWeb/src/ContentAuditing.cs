@@ -192,6 +192,10 @@ namespace VelleDor.Web
         /// </summary>
         private void LogEvent(PublishingEventArgs e, bool IsPre)
         {
+            // Every application instance registers on the one set of events: only the instance
+            // serving the request logs it, with its own connection and that request.
+            if (HttpContext.Current == null || HttpContext.Current.ApplicationInstance != httpApplicationContext)
+                return;
             SqlCommand cmdAudit = GetAuditSqlCommand();
             switch (e.Action)
             {
@@ -200,9 +204,11 @@ namespace VelleDor.Web
                 case PublishingAction.Delete:
                 case PublishingAction.Move:
                 case PublishingAction.Submit:
-                    // These actions target a posting, so the cast assumes e.Target is a Posting; a
-                    // different target type throws InvalidCastException.
-                    AddPostingParameterCollection(cmdAudit.Parameters, ((Posting)e.Target));
+                    // These actions target a posting, or a channel that is deleted or moved.
+                    if (e.Target is Channel)
+                        AddChannelParameterCollection(cmdAudit.Parameters, (Channel)e.Target);
+                    else
+                        AddPostingParameterCollection(cmdAudit.Parameters, ((Posting)e.Target));
                     break;
                 case PublishingAction.PlaceholderPropertyChange:
                     if (!this.AuditPlaceholderPropertyChangeEvents)
@@ -242,6 +248,12 @@ namespace VelleDor.Web
             switch (e.Action)
             {   
                 case PublishingAction.Create:
+                    // A new channel is logged with its own path and GUID.
+                    if (e.Target is Channel)
+                    {
+                        AddChannelParameterCollection(cmdAudit.Parameters,(Channel)e.Target);
+                        break;
+                    }
                     AddPostingParameterCollection(cmdAudit.Parameters,(Posting)e.Target);
                     // Creation is logged after the fact with the parent channel and the posting
                     // GUID, but without the @Posting name parameter added just above.
@@ -376,8 +388,8 @@ namespace VelleDor.Web
         private SqlParameter GetRemoteAddrParameter(string strParameterName)
         {
             SqlParameter paramRemoteAddr = new SqlParameter(strParameterName, SqlDbType.VarChar, 50);
-            // The address comes from the request of the HttpApplication given to Init, so an event
-            // raised outside a request has no request to read.
+            // The address comes from the request of the HttpApplication given to Init, which is the
+            // request that raised the event.
             paramRemoteAddr.Value = httpApplicationContext.Request.ServerVariables["REMOTE_ADDR"];
             return paramRemoteAddr;
         }

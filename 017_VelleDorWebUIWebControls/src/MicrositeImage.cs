@@ -169,13 +169,13 @@ namespace VelleDor.Web.UI.WebControls
 					//Show helper text only in authoring modes
 					if(this.showHelperText && (this.cmsHttpContext.Mode.Equals(PublishingMode.Update) || this.cmsHttpContext.Mode.Equals(PublishingMode.Unpublished)))
 					{
-						// The first placeholder is the current channel's name, but the gallery
-						// named in the hint is the current channel's path. This holds even when
-						// the image actually came from a parent gallery.
+						// The first placeholder is the current channel's name, and the gallery
+						// named in the hint is the current channel's gallery under /Resources.
+						// This holds even when the image actually came from a parent gallery.
 						altText=string.Format("{0}\\{1}: In order to change this image, ensure that a resource named '{1}' exists in the resource gallery '{2}' or in a parent gallery.",
 							CmsHttpContext.Current.Channel.Name,
 							this.ResourceName,
-							this.cmsHttpContext.Channel.Path);
+							"/Resources"+this.cmsHttpContext.Channel.Path);
 					}
 					else
 					{

@@ -96,6 +96,18 @@ namespace VelleDor.Tests
 				Call(promoter, "LoadPlaceholderContentForAuthoring", Args(""));
 				Assert.False(((CheckBox)Find(promoter, "frontpageCheckbox")).Checked);
 				Assert.True(((CheckBox)Find(promoter, "channelCheckbox")).Checked);
+
+				// without its news types a save changes nothing stored, and says why
+				NewsPromoter lost = new NewsPromoter();
+				lost.PlaceholderToBind = "news_xml";
+				lost.NewsTypes = Path.GetTempFileName();
+				File.WriteAllText(lost.NewsTypes, "<navTypeList />");
+				lost.Mode = NewsPromoter.EnmMode.Debug;
+				OnPage(lost);
+				Call(lost, "EnsureChildControls");
+				Call(lost, "SavePlaceholderContent", Args("Save"));
+				Assert.StartsWith("SavePlaceholderContent: Unable to access NewsTypes XML file", ((Label)Field(lost, "m_errorLabel")).Text);
+				Assert.NotEqual("<data />", new dalbeDor.CmsNews.NewsData.NewsData().FindSectionDetails("{9A2F3C10-1B44-4D6E-8C0A-000000000011}"));
 			});
 		}
 
@@ -180,6 +192,26 @@ namespace VelleDor.Tests
 				Call(approver, "EnsureChildControls");
 				Assert.Contains(">New library opens</a>", Render(approver));
 				Assert.Contains("<title>New library opens</title>", File.ReadAllText(file));
+
+				// a stylesheet that fails keeps the published file
+				File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "broken.xsl"), "no stylesheet");
+				File.SetLastWriteTime(file, DateTime.Now.AddDays(-1));
+				NewsApprover broken = Approver(NewsApprover.EnmNavigationType.ChannelHomePage);
+				broken.GenerateRSSFile = true;
+				broken.RSSTransformXslPath = "/broken.xsl";
+				broken.RssOutputFolder = Path.GetDirectoryName(file);
+				broken.RssOutputFileName = Path.GetFileName(file);
+				Call(broken, "EnsureChildControls");
+				Assert.Contains("<title>New library opens</title>", File.ReadAllText(file));
+
+				// with no folder the file name is used as it is
+				NewsApprover here = Approver(NewsApprover.EnmNavigationType.ChannelHomePage);
+				here.GenerateRSSFile = true;
+				here.RSSTransformXslPath = "/VelleDor/RSSGeneration.xsl";
+				here.RssOutputFileName = Path.GetFileName(file);
+				Call(here, "EnsureChildControls");
+				Assert.True(File.Exists(Path.GetFileName(file)));
+				File.Delete(Path.GetFileName(file));
 
 				NewsApprover xml = Approver(NewsApprover.EnmNavigationType.ChannelHomePage);
 				xml.Mode = NewsApprover.EnmMode.OutputXml;

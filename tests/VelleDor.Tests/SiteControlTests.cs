@@ -48,6 +48,7 @@ namespace VelleDor.Tests
 					System.Threading.Thread.Sleep(100);
 				}
 				HttpContext.Current = current;
+				current.ApplicationInstance = application;
 				typeof(ContentAuditing).GetField("httpApplicationContext", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(audit, application);
 				MethodInfo log = typeof(ContentAuditing).GetMethod("LogEvent", BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(PublishingEventArgs), typeof(bool) }, null);
 
@@ -58,6 +59,17 @@ namespace VelleDor.Tests
 				AuditReader rows = new AuditReader(sql);
 				Assert.Equal("Approve|Post|WINNT://VELLEDOR/editor|/Channels/news|item3|", rows.Read("PostingGuid = '9A2F3C10-1B44-4D6E-8C0A-000000000013' and ActionType = 'Approve'"));
 				Assert.StartsWith("PlaceholderPropertyChange|Post|WINNT://VELLEDOR/editor|/Channels/news|item3|Links", rows.Read("ActionType = 'PlaceholderPropertyChange'"));
+
+				// a channel created or deleted is logged as a channel
+				log.Invoke(audit, new object[] { Changed(cms.Channel, PublishingAction.Create, cms), false });
+				Assert.Equal("Create|Post|WINNT://VELLEDOR/editor|/Channels/news||", rows.Read("ActionType = 'Create' and ChannelGuid = '9A2F3C10-1B44-4D6E-8C0A-000000000010'"));
+				log.Invoke(audit, new object[] { Changed(cms.Channel, PublishingAction.Delete, cms), false });
+				Assert.Equal("Delete|Post|WINNT://VELLEDOR/editor|/Channels/news||", rows.Read("ActionType = 'Delete' and ChannelGuid = '9A2F3C10-1B44-4D6E-8C0A-000000000010'"));
+
+				// another application instance leaves the request's events to the one serving it
+				ContentAuditing other = new ContentAuditing();
+				typeof(ContentAuditing).GetField("httpApplicationContext", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(other, new HttpApplication());
+				log.Invoke(other, new object[] { Changed(cms.Posting, PublishingAction.Approve, cms), false });
 			});
 		}
 
@@ -79,7 +91,7 @@ namespace VelleDor.Tests
 			public string Read(string where)
 			{
 				Type commandType = connection.GetType().Assembly.GetType("System.Data.SqlClient.SqlCommand");
-				object command = Activator.CreateInstance(commandType, "select ActionType || '|' || ActionPrePost || '|' || CmsUser || '|' || ChannelPath || '|' || Posting || '|' || coalesce(PlaceholderName, '') from Audit where "
+				object command = Activator.CreateInstance(commandType, "select ActionType || '|' || ActionPrePost || '|' || CmsUser || '|' || ChannelPath || '|' || coalesce(Posting, '') || '|' || coalesce(PlaceholderName, '') from Audit where "
 					+ where + " order by AuditId desc limit 1", connection);
 				object reader = commandType.GetMethod("ExecuteReader", Type.EmptyTypes).Invoke(command, null);
 				reader.GetType().GetMethod("Read").Invoke(reader, null);
@@ -111,6 +123,26 @@ namespace VelleDor.Tests
 			string contrast = get(page + "&colorscheme=2");
 			Assert.Contains("href=\"/VelleDor/accessibility/textsize/large.css\"", contrast);
 			Assert.Contains("href=\"/VelleDor/accessibility/colorscheme/highcontrast.css\"", contrast);
+
+			// a value that is no number or names no choice keeps the current one
+			string kept = get(page + "&textsize=big&colorscheme=7");
+			Assert.Contains("href=\"/VelleDor/accessibility/textsize/large.css\"", kept);
+			Assert.Contains("href=\"/VelleDor/accessibility/colorscheme/highcontrast.css\"", kept);
+
+			WebHost.Run("Templates/Page.aspx", OldStory, () =>
+			{
+				HttpBrowserCapabilities netscape = new HttpBrowserCapabilities();
+				netscape.Capabilities = new System.Collections.Hashtable();
+				netscape.Capabilities["browser"] = "Netscape";
+				netscape.Capabilities["majorver"] = "7";
+				HttpContext.Current.Request.Browser = netscape;
+				AccessibilityControl head = new AccessibilityControl();
+				head.PresentationMode = Mode.Head;
+				head.StandardStyleSheet = "standard.css";
+				Assert.Contains("href=\"standard.css\"", (string)Call(head, "getStandardStyleSheet"));
+				head.NetscapeStylesheet = "netscape.css";
+				Assert.Contains("href=\"netscape.css\"", (string)Call(head, "getStandardStyleSheet"));
+			});
 		}
 
 		[Fact]
@@ -187,6 +219,15 @@ namespace VelleDor.Tests
 				style.DefaultUrl = "/styles/site.css";
 				Call(style, "CreateChildControls");
 				Assert.Contains("href=\"/styles/news.css\"", Render(style));
+			});
+
+			// an author is told the gallery that is searched
+			WebHost.Run("Site.aspx", OldStory + "&NRMODE=Update", () =>
+			{
+				MicrositeImage logo = new MicrositeImage();
+				logo.ResourceName = "logo";
+				Call(logo, "CreateChildControls");
+				Assert.Contains("in the resource gallery '/Resources/Channels/news/archive' or in a parent gallery", logo.AlternateText);
 			});
 		}
 

@@ -152,7 +152,8 @@ namespace VelleDor.Utils
 		internal static string removeHTML(string vstrClean)
 		{
 			int i = vstrClean.IndexOf("<");
-			while (i > -1)
+			// A '<' with no '>' after it ends the loop, so the rest of the text stays as it is.
+			while (i > -1 && vstrClean.IndexOf(">", i) > -1)
 			{
 				// This removes from '<' through the next '>' inclusive: length = end - i + 1.
 				// Worked example: "a<b>c" has i=1 and end=3, so "<b>" is removed everywhere,

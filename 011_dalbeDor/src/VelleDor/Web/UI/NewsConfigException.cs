@@ -24,7 +24,7 @@ namespace VelleDor.Web.UI
 		/// </summary>
 		/// <param name="source">Where the error occurred</param>
 		/// <param name="message">Description of the error</param>
-		internal NewsConfigException(string source, string message)
+		internal NewsConfigException(string source, string message) : base(message)
 		{
 			Source = source;
 			Message = message;
@@ -43,8 +43,8 @@ namespace VelleDor.Web.UI
 			}
 		}
 		/// <summary>
-		/// Code that reads Message through an Exception reference gets the base message, not the
-		/// value stored here.
+		/// Code that reads Message through an Exception reference gets the message given to the
+		/// constructor.
 		/// </summary>
 		internal new string Message
 		{

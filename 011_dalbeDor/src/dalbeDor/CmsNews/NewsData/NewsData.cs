@@ -41,8 +41,7 @@ namespace dalbeDor.CmsNews.NewsData
 			colParams["@dtStart"]		= dtStart;
 			colParams["@dtEnd"]			= dtEnd;
 			colParams["@dtCreated"]		= dtCreated;
-			// Errors are logged by UpdateData and not rethrown, so a failed save is invisible
-			// here.
+			// Errors are logged by UpdateData and rethrown to the caller.
 			objData.UpdateData(DbConnection, "SetHomePosting", colParams);
 		}
 		internal void SetSectionPosting(string guidPosting, string guidChannel, int navtype, string dtStart, string dtEnd, string dtCreated)
@@ -72,8 +71,8 @@ namespace dalbeDor.CmsNews.NewsData
 			objData.UpdateData(DbConnection, "DeleteSectionPosting", colParams);
 		}
 		/// <summary>
-		/// An empty parameter table runs the procedure with no arguments; any failure other than a
-		/// bad connection setting gives an empty string.
+		/// An empty parameter table runs the procedure with no arguments; a bad connection setting
+		/// gives a NewsConfigException, and any other failure is passed on.
 		/// </summary>
 		internal string FindPresentationHomePostings()
 		{

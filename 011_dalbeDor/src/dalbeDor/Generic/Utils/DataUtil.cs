@@ -111,8 +111,9 @@ namespace dalbeDor.Generic.Utils
 			}
 			catch(Exception exc)
 			{
-				// Errors are logged and swallowed, so callers cannot tell whether the update ran.
+				// Errors are logged and passed on, so callers know the update failed.
 				ExceptionUtil.LogException(exc);
+				throw;
 			}
 			finally	
 			{
@@ -168,16 +169,15 @@ namespace dalbeDor.Generic.Utils
 						}
 						else
 						{
-							// Unlike UpdateData, a null value here is sent as an empty string, not
-							// DBNull.
-							objCmd.Parameters.Add(objResults.Key.ToString(), string.Empty);
+							// As in UpdateData, a null value is sent as DBNull.
+							objCmd.Parameters.Add(objResults.Key.ToString(), DBNull.Value);
 						}
 					}
 				}
 				objCmd.ExecuteNonQuery();
 
-				// A missing return value and any caught error both give -1, so callers cannot tell
-				// them apart from a procedure that returns -1.
+				// A missing return value gives -1, so callers cannot tell it apart from a procedure
+				// that returns -1; an error is passed on.
 				if (objCmd.Parameters[0].Value != System.DBNull.Value)
 				{
 					iReturn = (int) objCmd.Parameters[0].Value;
@@ -192,7 +192,7 @@ namespace dalbeDor.Generic.Utils
 			catch(Exception exc)
 			{
 				ExceptionUtil.LogException(exc);
-				return -1;
+				throw;
 			}
 			finally	
 			{
@@ -266,7 +266,7 @@ namespace dalbeDor.Generic.Utils
 			catch(Exception exc)
 			{
 				ExceptionUtil.LogException(exc);
-				return string.Empty;
+				throw;
 			}
 			finally
 			{
@@ -338,7 +338,7 @@ namespace dalbeDor.Generic.Utils
 			catch(Exception exc)
 			{
 				ExceptionUtil.LogException(exc);
-				return string.Empty;
+				throw;
 			}
 			finally
 			{

@@ -77,9 +77,10 @@ namespace dalbeDor.Generic.Utils
 			}
 			catch(Exception exp)
 			{
-				// Errors here are only logged, so a stylesheet that fails to load or transform
-				// yields an empty or partial string rather than an exception.
+				// Errors here are logged and passed on, so a stylesheet that fails to load or
+				// transform yields an exception rather than an empty or partial string.
 				ExceptionUtil.LogException(exp);
+				throw;
 			}
 			return(strTempHTML.ToString());
 		}

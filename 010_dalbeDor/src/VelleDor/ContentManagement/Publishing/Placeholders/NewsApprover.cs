@@ -702,6 +702,11 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
                     }
                     return m_error;
                 }
+                finally
+                {
+                    // The stylesheet file is released on every request.
+                    readerStyle.Close();
+                }
             }
             else if(m_devMode == EnmMode.Debug)
             {
@@ -729,8 +734,8 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
                     string rssFolderPath = this.m_RssFolderPath;
                     string rssFile = string.Empty;
                     // A trailing backslash is ensured so the file name is appended as a child of
-                    // the folder.
-                    if (! rssFolderPath.EndsWith(@"\"))
+                    // the folder; an empty folder leaves the file name as it is.
+                    if (rssFolderPath.Length > 0 && ! rssFolderPath.EndsWith(@"\"))
                     {
                         rssFolderPath += @"\";
                     }
@@ -768,6 +773,9 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
                                 this.m_error = "Unable to generate RSS output file. XSLT Transform failed on stylesheet: " + strXslFilename;
                                 dalbeDor.Generic.Utils.ExceptionUtil.LogException(ex);
                             }
+                            // The RSS file already published is kept.
+                            readerStyle.Close();
+                            return;
                         }
 
                         //Now save to file

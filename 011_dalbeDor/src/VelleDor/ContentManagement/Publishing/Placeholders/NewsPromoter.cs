@@ -699,11 +699,14 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
             }
             catch (NewsConfigException exc)
             {
-                // In Production, configuration errors here are neither shown nor logged, and only
-                // other exceptions reach the log.
+                // In Production, configuration errors here are logged, not shown.
                 if (m_devMode == EnmMode.Debug)
                 {
                     m_errorLabel.Text = "LoadPlaceholderContentForAuthoring: " + exc.Message;
+                }
+                else
+                {
+                    ExceptionUtil.LogException(exc);
                 }
             }
             
@@ -735,6 +738,12 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
             this.EnsureChildControls();
             try
             {
+                // Without the news types the lists offer no choice, so nothing stored is changed.
+                if (m_frontpageList == null || m_frontpageList.Items.Count < 2)
+                {
+                    throw new NewsConfigException("SavePlaceholderContent","Unable to access NewsTypes XML file specified as " + m_newsTypes +
+                        ", or there are no news types specified in the file.");
+                }
                 dalbeDor.CmsNews.NewsData.NewsData ndStored = new NewsData();
                 string strPageGuid;                             
                 string strParentGuid;                               

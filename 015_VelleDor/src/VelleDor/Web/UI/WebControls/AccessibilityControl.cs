@@ -337,18 +337,20 @@ namespace VelleDor.Web.UI.WebControls
 
 		/// <summary>
 		/// The 999 sentinel tells a missing session value apart from a stored one, so the caller's
-		/// default is used only when nothing is stored. int.Parse throws on a non-numeric query
-		/// value.
+		/// default is used only when nothing is stored. A query value that is no number, or names
+		/// no text size or colour scheme, leaves the current value.
 		/// </summary>
 		private void checkForAdjust(string sQueryString, VELSAVOHelper.sessionValues sessionValue, int iDefault)
 		{
 			string vstrAdjustText = HttpContext.Current.Request.QueryString[sQueryString];
 			int viCurrentTextSize = VELSAVOHelper.getSessionInt(HttpContext.Current.Session, sessionValue, 999);
 			viCurrentTextSize = viCurrentTextSize == 999 ? iDefault : viCurrentTextSize;
-			if (vstrAdjustText != null)
+			int viAdjust;
+			if (vstrAdjustText != null && int.TryParse(vstrAdjustText, out viAdjust)
+				&& Enum.IsDefined(sessionValue == VELSAVOHelper.sessionValues.textSize ? typeof(VELSAVOHelper.textSize) : typeof(VELSAVOHelper.colorScheme), viAdjust))
 			{
 				//Set Text Size
-				viCurrentTextSize = int.Parse(vstrAdjustText);
+				viCurrentTextSize = viAdjust;
 			}
 
 			try
@@ -493,7 +495,7 @@ namespace VelleDor.Web.UI.WebControls
 				if (isNetScape())
 				{
 					// check netscape stylesheet
-					if (NetscapeStylesheet.Length < 1)
+					if (NetscapeStylesheet.Length > 0)
 					{
 						StyleReference = _StyleSheet.Replace("*S*", checkBrowser());
 					}
