@@ -184,32 +184,28 @@ namespace VelleDor.Tests
 			WebHost.Run("Templates/NewsFront.aspx", "NRNODEGUID=9A2F3C10-1B44-4D6E-8C0A-000000000010&rss=" + Uri.EscapeDataString(rss), () =>
 			{
 				string file = HttpContext.Current.Request.QueryString["rss"];
-				NewsApprover approver = Approver(NewsApprover.EnmNavigationType.ChannelHomePage);
-				approver.GenerateRSSFile = true;
-				approver.RSSTransformXslPath = "/VelleDor/RSSGeneration.xsl";
-				approver.RssOutputFolder = Path.GetDirectoryName(file);
-				approver.RssOutputFileName = Path.GetFileName(file);
-				Call(approver, "EnsureChildControls");
+				NewsApprover Rss(string stylesheet, string folder)
+				{
+					NewsApprover rssApprover = Approver(NewsApprover.EnmNavigationType.ChannelHomePage);
+					rssApprover.GenerateRSSFile = true;
+					rssApprover.RSSTransformXslPath = stylesheet;
+					rssApprover.RssOutputFolder = folder;
+					rssApprover.RssOutputFileName = Path.GetFileName(file);
+					Call(rssApprover, "EnsureChildControls");
+					return rssApprover;
+				}
+				NewsApprover approver = Rss("/VelleDor/RSSGeneration.xsl", Path.GetDirectoryName(file));
 				Assert.Contains(">New library opens</a>", Render(approver));
 				Assert.Contains("<title>New library opens</title>", File.ReadAllText(file));
 
 				// a stylesheet that fails keeps the published file
 				File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "broken.xsl"), "no stylesheet");
 				File.SetLastWriteTime(file, DateTime.Now.AddDays(-1));
-				NewsApprover broken = Approver(NewsApprover.EnmNavigationType.ChannelHomePage);
-				broken.GenerateRSSFile = true;
-				broken.RSSTransformXslPath = "/broken.xsl";
-				broken.RssOutputFolder = Path.GetDirectoryName(file);
-				broken.RssOutputFileName = Path.GetFileName(file);
-				Call(broken, "EnsureChildControls");
+				Rss("/broken.xsl", Path.GetDirectoryName(file));
 				Assert.Contains("<title>New library opens</title>", File.ReadAllText(file));
 
 				// with no folder the file name is used as it is
-				NewsApprover here = Approver(NewsApprover.EnmNavigationType.ChannelHomePage);
-				here.GenerateRSSFile = true;
-				here.RSSTransformXslPath = "/VelleDor/RSSGeneration.xsl";
-				here.RssOutputFileName = Path.GetFileName(file);
-				Call(here, "EnsureChildControls");
+				Rss("/VelleDor/RSSGeneration.xsl", "");
 				Assert.True(File.Exists(Path.GetFileName(file)));
 				File.Delete(Path.GetFileName(file));
 
