@@ -70,10 +70,15 @@ namespace AZ_Admin
 					{ 
 						fs.Close(); 
 					} 
-					if (File.Exists(strFile))
-						File.Replace(strTemp, strFile, null);
-					else
+					try
+					{
 						File.Move(strTemp, strFile);
+					}
+					catch (IOException)
+					{
+						// channel.xml is there already, perhaps only just: it is replaced whole
+						File.Replace(strTemp, strFile, null);
+					}
 				}
 			}
 		}

@@ -65,10 +65,15 @@ namespace AZ_Admin
 						// Closes the file even if writing throws.
 						fxStream.Close();
 					}
-					if (File.Exists(fxFile))
-						File.Replace(fxTemp, fxFile, null);
-					else
+					try
+					{
 						File.Move(fxTemp, fxFile);
+					}
+					catch (IOException)
+					{
+						// channel.xml is there already, perhaps only just: it is replaced whole
+						File.Replace(fxTemp, fxFile, null);
+					}
 				
 					// pass back the postings list
 					MemoryStream xmlStream = new MemoryStream();
