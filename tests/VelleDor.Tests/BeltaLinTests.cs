@@ -83,6 +83,7 @@ namespace VelleDor.Tests
 				int farPost = int.Parse(HttpContext.Current.Request.QueryString["far"]);
 				Assert.NotNull(Load(Write(w => new BeltaLin().GetPostItem(farPost, w, false))).SelectSingleNode("result/posting/path"));
 				Assert.ThrowsAny<Exception>(() => XmlUtil.transformXML("<a/>", "/VelleDor/missing.xslt"));
+				Assert.ThrowsAny<Exception>(() => dalbeDor.Generic.Utils.XmlUtil.transformXML("<a/>", "/VelleDor/missing.xslt"));
 			});
 			belta.DeletePost(farId);
 
@@ -110,6 +111,9 @@ namespace VelleDor.Tests
 			Assert.ThrowsAny<Exception>(() => data.SelectasForm(down, "GetServiceItem", null));
 			Assert.ThrowsAny<Exception>(() => data.SelectData(down, "GetServiceAreas", null));
 			Assert.ThrowsAny<Exception>(() => data.UpdateData(down, "DeletePost", null));
+			dalbeDor.Generic.Utils.DataUtil news = new dalbeDor.Generic.Utils.DataUtil();
+			Assert.ThrowsAny<Exception>(() => news.UpdateData(down, "DeleteHomePosting", null));
+			Assert.ThrowsAny<Exception>(() => news.SelectData(down, "FindPresentationHomePostings", null));
 		}
 
 		[Fact]

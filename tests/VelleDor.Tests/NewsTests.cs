@@ -197,6 +197,7 @@ namespace VelleDor.Tests
 				NewsApprover approver = Rss("/VelleDor/RSSGeneration.xsl", Path.GetDirectoryName(file));
 				Assert.Contains(">New library opens</a>", Render(approver));
 				Assert.Contains("<title>New library opens</title>", File.ReadAllText(file));
+				new FileStream(HttpContext.Current.Server.MapPath("/VelleDor/news.xslt"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
 
 				// a stylesheet that fails keeps the published file
 				File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "broken.xsl"), "no stylesheet");
