@@ -242,6 +242,7 @@ namespace VelleDor.Tests
 			});
 			Assert.Equal("News Archive", NavigationHelper.GetDisplayName("12^News|Archive"));
 			Assert.Equal("ac", NavigationHelper.RemoveHTML("a<b>c</b>"));
+			Assert.Equal("Prices 1 < 2", VelleDor.Utils.VELSAVOHelper.removeHTML("<b>Prices</b> 1 < 2"));
 		}
 
 		[Fact]
