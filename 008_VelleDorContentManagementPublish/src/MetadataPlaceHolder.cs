@@ -660,8 +660,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 						// value is dropped and, when mandatory, reported missing.
 						if(this.Context.Request.Form[formfieldname] == null)
 						{
-							if (elementDut.SelectSingleNode("@mandatory") != null && elementDut.SelectSingleNode("@mandatory").Value.Equals("true"))
-								alErrors.Add("Required Metadata field (" + (elementDut.SelectSingleNode("@displayName") != null ? elementDut.SelectSingleNode("@displayName") : elementDut.SelectSingleNode("@name")).Value + ")" + " is missing");
+							CheckMandatory(elementDut, "", alErrors);
 						}
 						else
 						{
@@ -714,15 +713,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 							{
 								XmlText newValue = metadataXML.CreateTextNode(this.Context.Request.Form[formfieldname]);
 								// check for any missing mandatory fields
-								if (elementDut.SelectSingleNode("@mandatory") != null && elementDut.SelectSingleNode("@mandatory").Value.Equals("true") && newValue.Value.Equals(""))
-								{
-									//Hold display name or name attribute value
-									string strErrorDutElement = elementDut.SelectSingleNode("@name").Value;
-									if (elementDut.SelectSingleNode("@displayName") != null)
-										strErrorDutElement = elementDut.SelectSingleNode("@displayName").Value;
-									//create error message
-									alErrors.Add("Required Metadata field (" + strErrorDutElement +")" +" is missing");
-								}
+								CheckMandatory(elementDut, newValue.Value, alErrors);
 								
 								newElement.AppendChild(newValue);
 
@@ -755,6 +746,22 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 			}
 			// The stored XML is assigned even when the required-field check failed.
 			thisPlaceholder.XmlAsString = metadataXML.InnerXml;
+		}
+
+		/// <summary>
+		/// Adds the missing-field message when a mandatory config element has an empty value.
+		/// </summary>
+		private static void CheckMandatory(XmlElement elementDut, string value, ArrayList alErrors)
+		{
+			if (elementDut.SelectSingleNode("@mandatory") != null && elementDut.SelectSingleNode("@mandatory").Value.Equals("true") && value.Equals(""))
+			{
+				//Hold display name or name attribute value
+				string strErrorDutElement = elementDut.SelectSingleNode("@name").Value;
+				if (elementDut.SelectSingleNode("@displayName") != null)
+					strErrorDutElement = elementDut.SelectSingleNode("@displayName").Value;
+				//create error message
+				alErrors.Add("Required Metadata field (" + strErrorDutElement +")" +" is missing");
+			}
 		}
 
 		#endregion Functions

@@ -117,28 +117,19 @@ namespace VelleDor.Utilities {
                     objXMLFile = new XmlTextWriter(this._XMLFile, null);
                     objXMLFile.IndentChar = '\t';
                     objXMLFile.Indentation = 1;
-                    int intLastLevel = -1;
                     // The depths of the channels open now, the innermost on top.
                     System.Collections.Stack openDepths = new System.Collections.Stack();
                     objXMLFile.WriteStartElement("", _RootNode, "");
                     while (objCSVFile.Peek() > -1) {
                         string strRow = objCSVFile.ReadLine();
                         cmsChannel upnode = getChannel(strRow);
-                        // A row at the same or a shallower depth closes the previous channel, then
-                        // each open parent at its depth or deeper. Going from depth 2 to depth 0
-                        // closes three elements when all three levels were opened.
-                        if (upnode.Depth <= intLastLevel) {	
-                            // Close Open Channel Tag
+                        // A row closes each open channel at its depth or deeper. Going from depth 2 to
+                        // depth 0 closes three elements when all three levels were opened.
+                        for(;openDepths.Count > 0 && (int)openDepths.Peek() >= upnode.Depth;openDepths.Pop()){
                             objXMLFile.WriteEndElement();
-                            openDepths.Pop();
-                            // Close Open Parent Tags
-                            for(;openDepths.Count > 0 && (int)openDepths.Peek() >= upnode.Depth;openDepths.Pop()){
-                                objXMLFile.WriteEndElement();
-                            }
                         }
                         // A deeper row leaves the previous channel open so the new one nests
                         // inside it; a jump of more than one level still nests only one deeper.
-                        intLastLevel = upnode.Depth;
                         openDepths.Push(upnode.Depth);
                         objXMLFile.WriteStartElement("", "channel", "");
                         objXMLFile.WriteAttributeString("", "name", "", upnode.Channelname);

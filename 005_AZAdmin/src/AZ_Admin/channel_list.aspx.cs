@@ -70,15 +70,7 @@ namespace AZ_Admin
 					{ 
 						fs.Close(); 
 					} 
-					try
-					{
-						File.Move(strTemp, strFile);
-					}
-					catch (IOException)
-					{
-						// channel.xml is there already, perhaps only just: it is replaced whole
-						File.Replace(strTemp, strFile, null);
-					}
+					FormUtil.PutInPlace(strTemp, strFile);
 				}
 			}
 		}

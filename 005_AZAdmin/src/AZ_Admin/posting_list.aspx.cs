@@ -65,15 +65,7 @@ namespace AZ_Admin
 						// Closes the file even if writing throws.
 						fxStream.Close();
 					}
-					try
-					{
-						File.Move(fxTemp, fxFile);
-					}
-					catch (IOException)
-					{
-						// channel.xml is there already, perhaps only just: it is replaced whole
-						File.Replace(fxTemp, fxFile, null);
-					}
+					FormUtil.PutInPlace(fxTemp, fxFile);
 				
 					// pass back the postings list
 					MemoryStream xmlStream = new MemoryStream();

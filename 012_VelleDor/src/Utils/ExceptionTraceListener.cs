@@ -79,14 +79,7 @@ namespace VelleDor.Utils
             }
             catch(Exception err)
             {
-                try
-                {
-                    EventLog.WriteEntry(err.Source, err.Message, EventLogEntryType.Error, (int)99, (Int16)0);
-                }
-                catch
-                {
-                    // a failed event log write is not passed on to the tracing caller
-                }
+                WriteEventLog(err);
             }
         }
         public override void WriteLine(string str)
@@ -104,14 +97,7 @@ namespace VelleDor.Utils
             }
             catch(Exception err)
             {
-                try
-                {
-                    EventLog.WriteEntry(err.Source, err.Message, EventLogEntryType.Error, (int)99, (Int16)0);
-                }
-                catch
-                {
-                    // a failed event log write is not passed on to the tracing caller
-                }
+                WriteEventLog(err);
             }
         }
 
@@ -129,14 +115,22 @@ namespace VelleDor.Utils
             }
             catch(Exception err)
             {
-                try
-                {
-                    EventLog.WriteEntry(err.Source, err.Message, EventLogEntryType.Error, (int)99, (Int16)0);
-                }
-                catch
-                {
-                    // a failed event log write is not passed on to the tracing caller
-                }
+                WriteEventLog(err);
+            }
+        }
+
+        /// <summary>
+        /// Writes the failure to the event log; a failed event log write is not passed on to the
+        /// tracing caller.
+        /// </summary>
+        private static void WriteEventLog(Exception err)
+        {
+            try
+            {
+                EventLog.WriteEntry(err.Source, err.Message, EventLogEntryType.Error, (int)99, (Int16)0);
+            }
+            catch
+            {
             }
         }
     }

@@ -951,23 +951,16 @@ namespace VelleDor.Utils
 			Channel channel,
 			ref ChannelItemCollection postList)
 		{
-			try
+			// An error goes on to the caller, which logs it and returns null.
+			foreach(Channel cmsChannel in channel.Channels)
 			{
-				foreach(Channel cmsChannel in channel.Channels)
-				{
-					RecurseChannel(cmsChannel, ref postList);
-				}
-				if (channel.Postings.Count > 0)
-				{		
-					// Union returns a new collection, which is why postList is passed by ref and
-					// reassigned.
-					postList = postList.Union(channel.Postings);
-				}
+				RecurseChannel(cmsChannel, ref postList);
 			}
-			catch(Exception)
-			{
-				// The original exception goes on to the caller, which logs it and returns null.
-				throw;
+			if (channel.Postings.Count > 0)
+			{		
+				// Union returns a new collection, which is why postList is passed by ref and
+				// reassigned.
+				postList = postList.Union(channel.Postings);
 			}
 		}
 

@@ -816,23 +816,15 @@ namespace VelleDor.Utils
 		/// </param>
 		private static void RecurseChannel(Microsoft.ContentManagement.Publishing.Channel channel, ref ChannelItemCollection postList)
 		{
-			try
+			// An error goes on to the caller, which logs it and returns null.
+			foreach(Microsoft.ContentManagement.Publishing.Channel child in channel.Channels)
 			{
-				foreach(Microsoft.ContentManagement.Publishing.Channel child in channel.Channels)
-				{
-					RecurseChannel(child, ref postList);
-				}
-			
-				//if the current channel has any postings, then put them into the postingList
-				if (channel.Postings.Count > 0 )
-					postList = postList.Union(channel.Postings);
-			
+				RecurseChannel(child, ref postList);
 			}
-			catch (Exception)
-			{
-				// The original exception goes on to the caller, which logs it and returns null.
-				throw;
-			}
+			
+			//if the current channel has any postings, then put them into the postingList
+			if (channel.Postings.Count > 0 )
+				postList = postList.Union(channel.Postings);
 		}
 		
 		/// <summary>

@@ -57,14 +57,7 @@ namespace VelleDor.Utils
 			catch(Exception e)
 			{
 				// Any failure while writing goes to the event log as Information with event id 99.
-				try
-				{
-					EventLog.WriteEntry(e.Source, e.Message,EventLogEntryType.Information, 99);
-				}
-				catch
-				{
-					// a failed event log write is not passed on to the tracing caller
-				}
+				WriteEventLog(e);
 			}
 		}
 
@@ -83,14 +76,7 @@ namespace VelleDor.Utils
 			}
 			catch(Exception e)
 			{
-				try
-				{
-					EventLog.WriteEntry(e.Source, e.Message,EventLogEntryType.Information, 99);
-				}
-				catch
-				{
-					// a failed event log write is not passed on to the tracing caller
-				}
+				WriteEventLog(e);
 			}
 		}
 
@@ -110,14 +96,22 @@ namespace VelleDor.Utils
 			}
 			catch(Exception e)
 			{
-				try
-				{
-					EventLog.WriteEntry(e.Source, e.Message,EventLogEntryType.Information, 99);
-				}
-				catch
-				{
-					// a failed event log write is not passed on to the tracing caller
-				}
+				WriteEventLog(e);
+			}
+		}
+
+		/// <summary>
+		/// Writes the failure to the event log; a failed event log write is not passed on to the
+		/// tracing caller.
+		/// </summary>
+		private static void WriteEventLog(Exception e)
+		{
+			try
+			{
+				EventLog.WriteEntry(e.Source, e.Message,EventLogEntryType.Information, 99);
+			}
+			catch
+			{
 			}
 		}
 	}

@@ -164,6 +164,23 @@ namespace VelleDor.Utils
 
 		}
 
+		/// <summary>
+		/// Puts a file written in full in the place of another: moved there when there is none
+		/// yet, else the other is replaced whole, so a reader never sees a partial file.
+		/// </summary>
+		public static void PutInPlace(string strTemp, string strFile)
+		{
+			try
+			{
+				System.IO.File.Move(strTemp, strFile);
+			}
+			catch (System.IO.IOException)
+			{
+				// the file is there already, perhaps only just
+				System.IO.File.Replace(strTemp, strFile, null);
+			}
+		}
+
 		// One counter for each thread, set to 0 at the start of each tree.
 		[ThreadStatic]
 		private static int m_iLevel = 0;

@@ -827,20 +827,12 @@ namespace dalbeDor.Generic.CmsUtils
 		/// <param name="postList"></param>
 		private static void RecurseChannel(Channel channel,ref ChannelItemCollection postList )
 		{
-			try 
-			{  
-				foreach (Channel tmpchannel in channel.Channels)	
-					RecurseChannel(tmpchannel, ref postList);
+			// An error goes on to the caller, which logs it and returns null.
+			foreach (Channel tmpchannel in channel.Channels)	
+				RecurseChannel(tmpchannel, ref postList);
 
-				if (channel.Postings.Count > 0)			
-					postList = postList.Union(channel.Postings);
-
-			}
-			catch (Exception)
-			{
-				// The original exception goes on to the caller, which logs it and returns null.
-				throw;
-			}
+			if (channel.Postings.Count > 0)			
+				postList = postList.Union(channel.Postings);
 		}
 
 		/// <summary>

@@ -50,14 +50,7 @@ namespace dalbeDor.Generic.Utils
 			{
 				// If writing the log fails, the failure itself goes to the event log with event id
 				// 99.
-				try
-				{
-					EventLog.WriteEntry(e.Source, e.Message, EventLogEntryType.Information, 99);
-				}
-				catch
-				{
-					// a failed event log write is not passed on to the tracing caller
-				}
+				WriteEventLog(e);
 			}
 			#pragma warning restore 168
 		}
@@ -79,14 +72,7 @@ namespace dalbeDor.Generic.Utils
 			}
 			catch (Exception e)
 			{
-				try
-				{
-					EventLog.WriteEntry(e.Source, e.Message, EventLogEntryType.Information, 99);
-				}
-				catch
-				{
-					// a failed event log write is not passed on to the tracing caller
-				}
+				WriteEventLog(e);
 			}
 			#pragma warning restore 168
 		}
@@ -106,17 +92,24 @@ namespace dalbeDor.Generic.Utils
 			}
 			catch (Exception e)
 			{
-				try
-				{
-					EventLog.WriteEntry(e.Source, e.Message, EventLogEntryType.Information, 99);
-				}
-				catch
-				{
-					// a failed event log write is not passed on to the tracing caller
-				}
+				WriteEventLog(e);
 			}
 			#pragma warning restore 168
 		}
 
+		/// <summary>
+		/// Writes the failure to the event log; a failed event log write is not passed on to the
+		/// tracing caller.
+		/// </summary>
+		private static void WriteEventLog(Exception e)
+		{
+			try
+			{
+				EventLog.WriteEntry(e.Source, e.Message, EventLogEntryType.Information, 99);
+			}
+			catch
+			{
+			}
+		}
 	}
 }
