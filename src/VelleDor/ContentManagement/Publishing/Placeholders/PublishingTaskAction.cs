@@ -125,9 +125,8 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 					
 					return cmsContext.UserCanAuthor;
 				}
-				catch (CmsAccessDeniedException ex)
-				{					
-					string errorMsg = ex.Message;
+				catch (CmsAccessDeniedException)
+				{
 					return false;
 				}
 			}
@@ -147,9 +146,8 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 					
 					return cmsContext.UserCanAuthor;
 				}
-				catch (CmsAccessDeniedException ex)
-				{					
-					string errorMsg = ex.Message;
+				catch (CmsAccessDeniedException)
+				{
 					return false;
 				}
 			}

@@ -68,9 +68,8 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 				{					
 					c = CmsHttpContext.Current.Searches.GetByGuid(this._channelGuidOrPath) as Channel;
 				}
-				catch (Exception ex)
-				{					
-					string errorMsg = ex.Message;
+				catch (Exception)
+				{
 				}
 				if (c == null)
 				{
@@ -78,9 +77,8 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 					{
 						c = CmsHttpContext.Current.Searches.GetByPath(this._channelGuidOrPath) as Channel; 
 					}
-					catch (Exception ex)
-					{					
-						string errorMsg = ex.Message;						
+					catch (Exception)
+					{
 					}
 				}
 				return c;
@@ -101,9 +99,8 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 				{
 					t = CmsHttpContext.Current.Searches.GetByGuid(this._templateGuidOrPath) as Template;
 				}
-				catch  (Exception ex)
-				{					
-					string errorMsg = ex.Message;
+				catch (Exception)
+				{
 				}
 				if (t == null)
 				{
@@ -111,9 +108,8 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 					{
 						t = CmsHttpContext.Current.Searches.GetByPath(this._templateGuidOrPath) as Template;
 					}
-					catch  (Exception ex)
-					{					
-						string errorMsg = ex.Message;
+					catch (Exception)
+					{
 					}
 				}
 				return t;
