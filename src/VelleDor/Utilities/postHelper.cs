@@ -117,7 +117,7 @@ namespace VelleDor.Utilities
         /// </summary>
         public static string displayAsHTML(string strDisplay)
         {
-            string sReturn= strDisplay as string;
+            string sReturn= strDisplay;
             // Runs first so that adjacent tags are split before the lone brackets are replaced;
             // "<a><b>" becomes "<b>&lt;a&gt;</b><br><b>&lt;b&gt;</b>".
             sReturn=sReturn.Replace("><","&gt;*BE**BR**B*&lt;");

@@ -1161,7 +1161,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 
 				CheckBox o_chkListItem; 
 				string[] o_strExcludePH; 
-				string o_strPHName, o_strPHDataType; bool o_blnSaveMember;
+				string o_strPHName; bool o_blnSaveMember;
 
 				for (int i = 0; i < oPlaceholders.Count; i++)
 				{
