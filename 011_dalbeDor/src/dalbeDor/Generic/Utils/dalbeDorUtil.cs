@@ -5,7 +5,7 @@ using System.Web.UI.HtmlControls;
 
 namespace dalbeDor.Generic.Utils
 {
-	internal partial class dalbeDorUtil
+	internal class dalbeDorUtil
 	{
 		internal dalbeDorUtil()
 		{

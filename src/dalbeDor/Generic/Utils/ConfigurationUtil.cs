@@ -3,7 +3,7 @@ using System.Configuration;
 
 namespace dalbeDor.Generic.Utils
 {
-    internal partial class ConfigurationUtil
+    internal class ConfigurationUtil
     {
         internal static string GetConfiguration(string configName)
         {
