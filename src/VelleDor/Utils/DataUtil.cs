@@ -43,7 +43,7 @@ namespace VelleDor.Utils
 				{
 					// Failures here are logged and yield an empty string, so callers get an empty
 					// connection string rather than an exception.
-					string strConnection = (string)ConfigurationUtil.GetConfiguration("dbConnection");
+					string strConnection = ConfigurationUtil.GetConfiguration("dbConnection");
 					return strConnection;
 				}
 				catch (Exception err)
