@@ -151,9 +151,8 @@ namespace VelleDor.ContentManagement.WebControls.ConsoleControls
                 {
                     return CmsHttpContext.Current.UserCanApprove;
                 }
-                catch ( CmsAccessDeniedException cade )
+                catch ( CmsAccessDeniedException )
                 {
-                    string msg = cade.Message;
                     return false;
                 }
             }
@@ -168,9 +167,8 @@ namespace VelleDor.ContentManagement.WebControls.ConsoleControls
                 {
                     return CmsHttpContext.Current.UserCanApprove;
                 }
-                catch ( CmsAccessDeniedException cade )
+                catch ( CmsAccessDeniedException )
                 {
-                    string msg = cade.Message;
                     return false;
                 }
             }

@@ -347,9 +347,9 @@ namespace VelleDor.Web.UI.WebControls
                     }
 
                     // create a new attribute for storing cmsUrl
-                    XmlAttribute xATitule = xmlDoc.CreateAttribute("", mcstrXML_CMSURL_ATTRIBUTE, "");
-                    xATitule.InnerText = cmsUrl;
-                    xNode.Attributes.Append(xATitule);
+                    XmlAttribute xACmsUrl = xmlDoc.CreateAttribute("", mcstrXML_CMSURL_ATTRIBUTE, "");
+                    xACmsUrl.InnerText = cmsUrl;
+                    xNode.Attributes.Append(xACmsUrl);
 
                 }
 
@@ -402,9 +402,9 @@ namespace VelleDor.Web.UI.WebControls
                     }
 
                     // create a new attribute for storing cmsUrl
-                    XmlAttribute xATitule = xmlDoc.CreateAttribute("", mcstrXML_CMSURL_ATTRIBUTE, "");
-                    xATitule.InnerText = cmsUrl;
-                    xNode.Attributes.Append(xATitule);
+                    XmlAttribute xACmsUrl = xmlDoc.CreateAttribute("", mcstrXML_CMSURL_ATTRIBUTE, "");
+                    xACmsUrl.InnerText = cmsUrl;
+                    xNode.Attributes.Append(xACmsUrl);
 
                 }
 
