@@ -71,7 +71,7 @@ namespace VelleDor.Utils
                     Exception ex = (Exception)obj;
                     string str = "" + "<temp_msg>Message not serializable - " + ex.Message + " - " + ex.InnerException + "</temp_msg>";
                     sr.WriteLine(str);
-                    EventLog.WriteEntry(ex.Source, ex.Message, EventLogEntryType.Error, (int)99, (Int16)0);
+                    EventLog.WriteEntry(ex.Source, ex.Message, EventLogEntryType.Error, 99, 0);
                 }
                 sr.Flush();
                 sr.Close();
@@ -127,7 +127,7 @@ namespace VelleDor.Utils
         {
             try
             {
-                EventLog.WriteEntry(err.Source, err.Message, EventLogEntryType.Error, (int)99, (Int16)0);
+                EventLog.WriteEntry(err.Source, err.Message, EventLogEntryType.Error, 99, 0);
             }
             catch
             {
