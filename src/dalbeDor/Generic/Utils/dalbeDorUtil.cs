@@ -31,7 +31,7 @@ namespace dalbeDor.Generic.Utils
 		/// <param name="strKey">Key by which the value has to be retrieved</param>
 		/// <param name="iKey">Index in the form collection</param>
 		/// <returns>Value from the form collection</returns>
-		private static string QueryString(HttpRequest objRequest, string strKey, int iKey)
+		private static string FormValue(HttpRequest objRequest, string strKey, int iKey)
 		{
 			// Throws if the key is not in the form collection or has fewer values than the index.
 			return objRequest.Form.GetValues(strKey)[iKey];
@@ -43,11 +43,11 @@ namespace dalbeDor.Generic.Utils
 		/// <param name="objRequest">An instance of the HttpRequest</param>
 		/// <param name="strKey">Key by which the value has to be retrieved</param>
 		/// <returns>Value from the form collection</returns>
-		internal static string QueryString(HttpRequest objRequest, string strKey)
+		internal static string FormValue(HttpRequest objRequest, string strKey)
 		{
-			string strQS = "";
-			strQS = QueryString(objRequest, strKey, 0);
-			return strQS;
+			string strValue = "";
+			strValue = FormValue(objRequest, strKey, 0);
+			return strValue;
 		}
 		/// <summary>
 		/// Retrieves a collection of values from the specified QueryString collection
