@@ -1031,9 +1031,9 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 		{
 			CreateContactAuthoringChildControls(authoringContainer);
 		}
-		protected override void CreatePresentationChildControls(BaseModeContainer authoringContainer)
+		protected override void CreatePresentationChildControls(BaseModeContainer presentationContainer)
 		{
-			CreateContactPresentationChildControls(authoringContainer);
+			CreateContactPresentationChildControls(presentationContainer);
 		}
 		protected override void LoadPlaceholderContentForAuthoring(PlaceholderControlEventArgs e)
 		{
