@@ -49,27 +49,27 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
         static private DateTime lastDate;
         
         //Property set defaults
-        private int m_proxyPortNum = 8080;
-        private EnmNewsSource m_newsSource = EnmNewsSource.CmsSite;
+        private int m_proxyPortNum = c_ProxyPortNumber;
+        private EnmNewsSource m_newsSource = c_newsSource;
         private string m_newsSourceLocation = null;
-        private string m_authoringModeRSSText = "News Source:-<br/><br/>";
-        private string m_newsTypes = @"c:\NewsTypes.xml";
-        private bool m_GenerateRSSFile = false;
+        private string m_authoringModeRSSText = c_authoringModeRSSLabelText;
+        private string m_newsTypes = mcstrNEWS_TYPES_PATH;
+        private bool m_GenerateRSSFile = c_generateRSSFile;
         private string m_RssFolderPath = "";
-        private string m_RssOutputFileName = @"c:\RssOutput.xml";
-        private string m_RssCachedInputFileName = @"c:\CachedRssInput.xml";
-        private int m_RssOutputCachePeriod = 60;
-        private int m_RssInputCachePeriod = 60;
-        private string m_TransformToRSSXmlStylePath = "RSSGeneration.xsl";
-        private string m_heading = "news_title";
-        private string m_image = "news_image";
-        private string m_body = "news_summary";
-        private string m_newsControlPH = "news_xml";
-        private string m_headingClass = "news_control_title_class";
-        private string m_headingTitle = "News Approver";
-        private string m_bodyClass = "news_control_background_class";
-        private string m_sectionClass = "news_control_text_class"; 
-        private string m_removeText = "Remove from list";
+        private string m_RssOutputFileName = mcstrRSS_OUTPUT_FILENAME;
+        private string m_RssCachedInputFileName = mcstrRSS_CACHED_INPUT_FILENAME;
+        private int m_RssOutputCachePeriod = mcintRSS_OUTPUT_CACHE_PERIOD;
+        private int m_RssInputCachePeriod = mcintRSS_INPUT_CACHE_PERIOD;
+        private string m_TransformToRSSXmlStylePath = c_TransformToRSSXmlStylePath;
+        private string m_heading = mcstrTITLE_PH_NAME;
+        private string m_image = mcstrIMAGE_PH_NAME;
+        private string m_body = mcstrSUMMARY_PH_NAME;
+        private string m_newsControlPH = mcstrNEWS_XML_PH_NAME;
+        private string m_headingClass = c_headingClass;
+        private string m_headingTitle = c_headingTitle;
+        private string m_bodyClass = c_bodyClass;
+        private string m_sectionClass = c_sectionClass; 
+        private string m_removeText = c_RemoveText;
         private string m_removeClass = "news_control_remove_class";
         
 
