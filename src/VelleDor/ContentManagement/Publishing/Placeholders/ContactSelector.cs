@@ -123,33 +123,33 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 		private string _presTableClass = "";
 		private string _authContactNameClass = "";
 		private string _startChannelPath = "";
-		private string _replaceList = "";
-		private string _replaceValues = "";
-		private string _authDisplayField = "Name";
-		private EnmContactMode _mode = EnmContactMode.production;
-		private string _nodeName = "contact";
-		private string _controlTitle = "Select Contact";
-		private string _checkBoxText = "Visible";
-		private string _contactNotPublishedText = " (page not published)";
-		private bool _bPublishedPostingsOnly = true;
+		private string _replaceList = m_cstr_REPLACE_LIST;
+		private string _replaceValues = m_cstr_REPLACE_VALUES;
+		private string _authDisplayField = m_cstr_PLACEHOLDER_FOR_AUTH_DISPLAY;
+		private EnmContactMode _mode = m_cint_CONTROL_MODE;
+		private string _nodeName = m_cstr_NODE_NAME;
+		private string _controlTitle = m_cstr_AUTH_CONTROL_TITLE;
+		private string _checkBoxText = m_cstr_CHECKBOX_TEXT;
+		private string _contactNotPublishedText = m_cstr_AUTH_CONTACT_NOT_PUBLISHED_TEXT;
+		private bool _bPublishedPostingsOnly = m_blnPUBLISHED_CONTACTS;
 		private string _mailImgPath = "";
 		private string _phoneImgPath = "";
 		private string _lineImgPath = "";
-		private string _presentationLinkText = "More";
-		private string _presentationHyperlinkSymbol = ">>";
+		private string _presentationLinkText = m_cstr_PRES_LINK_TEXT;
+		private string _presentationHyperlinkSymbol = m_cstr_PRES_HYPERLINK_SYMBOL;
 		private string _listPlusImgPath = "";
 		private string _listMinusImgPath = "";
-		private string _currContactText = "Current page contact:<br>";
-		private string _noContactSelectedText = "None defined<br>";
+		private string _currContactText = m_cstr_AUTH_SELECTED_CONTACT_TEXT;
+		private string _noContactSelectedText = m_cstr_AUTH_NO_CONTACT_SELECTED_TEXT;
 		private bool _bDefaultVisibilityInPresentation = m_cbln_VISIBLE_DEFAULT_PRESENTATION; 
 		private bool _bPageHasContact = false;
 		private string _defaultCheckedCheckboxes = m_cstr_DEFAULT_CHECKED_CHECKBOXES;
 
-		private string _xslAuthTreeviewPath = "auth_treeview.xslt";
-		private string _xslContactPresentation = "contact_presentation.xslt";
-		private string _excludePlaceholders = "metadata";
-		private string _XmlDebugVirtualPath = "/debug/";
-		private string _DepartmentPostingName = "department";
+		private string _xslAuthTreeviewPath = m_cstrXSL_AUTH_TREEVIEW_PATH;
+		private string _xslContactPresentation = m_cstrXSL_CONTACT_PRESENTATION;
+		private string _excludePlaceholders = m_cstr_EXCLUDE_PLACEHOLDERS;
+		private string _XmlDebugVirtualPath = m_cstr_XML_DEBUG_VIRTUAL_PATH;
+		private string _DepartmentPostingName = m_cstrDEPARTMENT_POSTING_IDENTIFIER;
 		#endregion Fields, Variables and Constants
 
 		// ========================
