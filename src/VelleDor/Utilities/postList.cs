@@ -48,7 +48,7 @@ namespace VelleDor.Utilities
         private string _search_Placeholders="";
         private string _XSLT_Stylesheet="";
         private string _TemplateName="";
-        private string _RootNodeName="root";
+        private string _RootNodeName=m_cstrROOT_NODE;
         /// <summary>
         /// Running count shared by searchPost and addItem; it numbers items and enforces MaxReturn.
         /// </summary>
