@@ -115,7 +115,7 @@ namespace VelleDor.Web.UI.WebControls
         
 		#region Properties & Variables
 
-		private Mode _presentationMode = Mode.Display;
+		private Mode _presentationMode = mcenmDEFAULT_MODE;
 		private string _BaseHref = "";
 		private string _netscapeStylesheet = "";
 		private string _standardStylesheet = "";
