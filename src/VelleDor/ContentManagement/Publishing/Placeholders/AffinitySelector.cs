@@ -514,11 +514,10 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
                         ArrayList previewItems = ListSelect.GetPreviewItems();
                         strPlaceholderXml = ListSelect.GetPreviewXml(previewItems);
                     }
-                    catch (Exception exPreview)
+                    catch (Exception)
                     {
                         // When the preview fails, strPlaceholderXml stays empty and nothing is
                         // rendered.
-                        string strPreview = exPreview.Message;
                     }
                 }
                 else
@@ -756,7 +755,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
                 // document.
                 strRefinedXmlString = xmlPlaceholder.InnerXml;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // On any failure the saved XML is kept as it was, so a problem in the data file
                 // never deletes an author's choices.

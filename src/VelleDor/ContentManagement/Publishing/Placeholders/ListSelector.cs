@@ -642,9 +642,8 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
               lstSelected.Items.Add(li2);
             }
           }
-          catch(Exception ex)
+          catch(Exception)
           {
-            string strErr = ex.Message;
           }
         }
         else
@@ -690,9 +689,8 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
               lstSelected.Items.Add(li2);
             }
           }
-          catch(Exception ex)
+          catch(Exception)
           {
-            string strErr = ex.Message;
           }
         }
         else
@@ -939,9 +937,8 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
             sbList.Append(strCategory);
             sbList.Append(",");
           } 
-          catch(Exception ex)  
+          catch(Exception)  
           {
-            string strErr = ex.Message;
           }
         }
         return sbList.ToString();
@@ -965,9 +962,8 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
             sbList.Append(strCategory);
             sbList.Append(",");
           } 
-          catch(Exception ex) 
+          catch(Exception) 
           {
-            string strErr = ex.Message;
           }
         }
         string categoryList = sbList.ToString();
