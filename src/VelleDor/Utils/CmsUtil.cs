@@ -163,11 +163,10 @@ namespace VelleDor.Utils
 				{	
 					data.UpdateData(data.ConnectionString, strSql, null); // update..
 				}
-				catch(Exception e)
+				catch(Exception)
 				{
 					// The error message is not logged here; only the false return reports the
 					// failure.
-					string result = e.Message;
 					bFlag = false;
 				}
 			}
