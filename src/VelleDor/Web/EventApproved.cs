@@ -118,7 +118,6 @@ namespace VelleDor.Web
                                 // A failure only skips this placeholder's update and is shown to
                                 // the author. The loop carries on and the approval itself is not
                                 // affected.
-                                string strSysErrorMsg = err.Message;
                                 WebAuthorContext.Current.RaiseErrorEvent(new WebAuthorErrorEventArgs("FailedUpdateEvent", err));
                             }
                             finally
