@@ -138,9 +138,8 @@ namespace dalbeDor.Generic.CmsUtils
 				{
 					objDU.UpdateData(objDU.ConnectionString, sSQL, null);
 				}
-				catch(Exception ex)
+				catch(Exception)
 				{
-					string sMessage = ex.Message;
 					blnEnd = false;
 				}
 			}
