@@ -1111,10 +1111,10 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
                 // This maps the minute onto the four quarter-hour list items by integer division:
                 // minutes 0 to 14 select index 0, and minutes 45 to 59 select index 3. For
                 // example, 37 / 15 gives index 2, which shows "30".
-                this.lbAuthEventStartTextMinute.SelectedIndex = (int) (StartDate.Minute / 15);
+                this.lbAuthEventStartTextMinute.SelectedIndex = StartDate.Minute / 15;
                 this.tbAuthEventEndText.Text = EndDate.ToShortDateString();
                 this.lbAuthEventEndTextHour.SelectedIndex = EndDate.Hour;
-                this.lbAuthEventEndTextMinute.SelectedIndex = (int) (EndDate.Minute / 15);
+                this.lbAuthEventEndTextMinute.SelectedIndex = EndDate.Minute / 15;
                 this.tbAuthEventLocationText.Text = Location;
                 this.tbAuthEventCategoryText.Text = Category;
                 this.tbAuthEventDescriptionText.Text = Description;
