@@ -1374,7 +1374,7 @@ namespace VelleDor.ContentManagement.Publishing.Placeholders
 							XPathNavigator o_nav = doc.CreateNavigator();
 							
 							o_nav.MoveToFirstChild();
-							if ((o_nav.LocalName == NodeName) && (o_nav.GetAttribute(m_cstr_XML_ENABLED_ATTRIBUTE,"").ToString().ToLower() == "true"))
+							if ((o_nav.LocalName == NodeName) && (o_nav.GetAttribute(m_cstr_XML_ENABLED_ATTRIBUTE,"").ToLower() == "true"))
 							{
 								chkEnable.Checked = true;
 								blnChecksSaved = true;
